@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class GridLayoutSetting : MonoBehaviour {
+
+    void Awake()
+    {
+        GridLayoutGroupNew up = GetComponent<GridLayoutGroupNew>();
+        up.OnRefreshItem = OnRefreshItem;
+    }
+
+    void OnRefreshItem(int idx,RectTransform t)
+    {
+        if (t.name != idx.ToString())
+        {
+            t.GetComponentInChildren<Text>().text = idx.ToString();
+            t.name = idx.ToString();
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using GlobalUtility;
+using xmlSets;
+
+public class IMMonoBase : MonoBehaviour
+{
+    public IMCfgLine line;
+
+    void Start()
+    {
+        GUFunc.ChangeFontSize(base.gameObject);
+    }
+
+    public virtual void Enter(IMCfgLine l, IMCfgBase c)
+    {
+        
+    }
+}

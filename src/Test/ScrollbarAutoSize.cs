@@ -1,0 +1,54 @@
+using UnityEngine;
+using UnityEngine.UI;
+using System;
+
+public class ScrollbarAutoSize : MonoBehaviour {
+
+    public Vector2 cellSize;
+
+    void Update()
+    {
+        Scrollbar scrollbar = GetComponent<Scrollbar>();
+
+        // 计算有效item数量
+        int num = 0;
+        for (int i = 0; scrollbar.handleRect != null && i < scrollbar.handleRect.childCount; i++)
+        {
+            num += scrollbar.handleRect.GetChild(i).gameObject.activeInHierarchy ? 1 : 0;
+        }
+
+
+        if (scrollbar.handleRect != null && scrollbar.handleRect.childCount > 0)
+        {
+            var rect = RectTransformUtility.PixelAdjustRect(scrollbar.handleRect, GetComponent<Canvas>());
+            float length = 0f;
+
+            // 按不同布局进行计算长度
+            var layout = scrollbar.handleRect.GetComponent<GridLayoutGroup>();
+            var verticalLayout = scrollbar.handleRect.GetComponent<VerticalLayoutGroup>();
+            if (layout != null)
+            {
+                int perLineNum = (int)(rect.width / layout.cellSize.x);
+                int lineNum = num / perLineNum + ((num % perLineNum) > 0 ? 1 : 0);
+                length = (layout.cellSize.y + layout.spacing.y) * lineNum
+                    + layout.padding.top + layout.padding.bottom;
+            }
+            else if (verticalLayout != null)
+            {
+                length = num * (verticalLayout.spacing + verticalLayout.padding.top
+                    + verticalLayout.padding.bottom + cellSize.y);
+            }
+            else
+            {
+                throw new Exception("无效的 LayoutGroup");
+            }
+
+            RectTransform rect2 = GetComponent<RectTransform>();
+
+            Vector2 tempSize = rect2.sizeDelta;
+            // 计算需要设置的size
+            tempSize.y = length * 2;
+            rect2.sizeDelta = tempSize;
+        }
+    }
+}
