@@ -3,7 +3,6 @@ namespace PRIBETRO.DraviRia
     using System;
     using System.Collections.Generic;
     using UnityEngine;
-    using UnityEngine.Networking;
 
     public class HttpMgr
     {

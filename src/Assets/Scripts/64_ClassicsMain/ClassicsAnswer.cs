@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using DG.Tweening;
 using xmlSets;
 using GlobalUtility;
 

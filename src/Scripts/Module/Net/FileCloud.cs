@@ -1,6 +1,5 @@
 using PRIBETRO.DraviRia;
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary>
 /// 管理FileCloud

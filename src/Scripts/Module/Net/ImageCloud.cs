@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using PRIBETRO.DraviRia;
 using UnityEngine;
-using UnityEngine.Networking;
 
 /// <summary> ImageCloud
 /// 管理1Mb,以下文件下载

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using extraNet.Framwork;
 using System;
 using System.Collections.Generic;
 using com.tencent.bugly.unity3d;

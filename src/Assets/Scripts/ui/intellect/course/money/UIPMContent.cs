@@ -3,7 +3,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using System;
-using UnityStandardAssets.ImageEffects;
 using xmlSets;
 using System.Linq;
 using GlobalUtility;

@@ -1,0 +1,165 @@
+// Stand-in for the Unity player (the host program, not the real one): creates the scene's root canvas,
+// adds the named MonoBehaviour of Assembly-CSharp with its public fields set as the scene would, runs
+// frames, and takes commands on stdin: show, click, type, key, drag, wait, quit.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+static class Program
+{
+    static GameObject canvas;
+
+    static int Main(string[] args)
+    {
+        Console.OutputEncoding = Encoding.UTF8;
+        var assembly = typeof(AppConfig).Assembly;
+        string className = args.Length > 0 && !args[0].Contains('=') ? args[0] : "VersionUpdate";
+        var type = assembly.GetType(className);
+        if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
+        {
+            Console.Error.WriteLine("no MonoBehaviour " + className + " in Assembly-CSharp");
+            return 2;
+        }
+
+        canvas = new GameObject("Canvas");
+        canvas.AddComponent<Canvas>();
+        canvas.SetActive(false);
+        var main = canvas.AddComponent(type);
+        foreach (var arg in args.Where(a => a.Contains('=')))
+        {
+            int eq = arg.IndexOf('=');
+            SetField(main, arg.Substring(0, eq), arg.Substring(eq + 1));
+        }
+        canvas.SetActive(true);
+        Wait(1f / 30f);
+
+        string line;
+        while (!Application.quit && (line = Console.ReadLine()) != null)
+        {
+            var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) continue;
+            string rest = parts.Length > 1 ? parts[1] : "";
+            try
+            {
+                switch (parts[0])
+                {
+                    case "show": Show(rest); break;
+                    case "click": Click(rest); break;
+                    case "type": { var p = rest.Split(' ', 2); Node(p[0]).GetComponent<InputField>().Type(p.Length > 1 ? p[1] : ""); Wait(1f / 30f); break; }
+                    case "key":
+                        var key = (KeyCode)Enum.Parse(typeof(KeyCode), rest);
+                        if (!(key == KeyCode.Escape && AndroidJavaObject.Escape())) Input.PressKey(key);
+                        Wait(1f / 30f);
+                        break;
+                    case "drag": { var p = rest.Split(' '); EventSystem.Drag(Node(p[0]).gameObject, new Vector2(F(p[1]), F(p[2]))); break; }
+                    case "wait": Wait(F(rest)); break;
+                    case "quit": return 0;
+                    default: Console.WriteLine("? " + parts[0]); break;
+                }
+            }
+            catch (Exception e) { Console.WriteLine("! " + e.Message); }
+            Console.Out.Flush();
+        }
+        return 0;
+    }
+
+    static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+    /// <summary>Frames of 1/30 s, paced in real time so that downloads can finish.</summary>
+    static void Wait(float seconds)
+    {
+        int n = Math.Max(1, (int)Math.Round(seconds * 30f));
+        for (int i = 0; i < n; i++)
+        {
+            Engine.Frame(1f / 30f);
+            Thread.Sleep(33);
+        }
+    }
+
+    static void SetField(Component main, string name, string value)
+    {
+        object target = main;
+        Type type = main.GetType();
+        int dot = name.LastIndexOf('.');
+        if (dot > 0)
+        {
+            type = main.GetType().Assembly.GetType(name.Substring(0, dot)) ?? throw new ArgumentException("no class " + name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+            target = null;
+        }
+        var field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
+            ?? throw new ArgumentException("no field " + name + " in " + type.Name);
+        object v;
+        if (field.FieldType == typeof(TextAsset)) v = new TextAsset(File.ReadAllBytes(value.TrimStart('@'))) { name = Path.GetFileName(value.TrimStart('@')) };
+        else if (field.FieldType.IsEnum) v = Enum.Parse(field.FieldType, value);
+        else v = Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture);
+        field.SetValue(target, v);
+    }
+
+    /// <summary>A node by names or #N (the Nth child) joined by '/', from the root canvas; nothing is created.</summary>
+    static Transform Node(string path)
+    {
+        Transform t = canvas.transform;
+        foreach (var part in path.Split('/', StringSplitOptions.RemoveEmptyEntries))
+        {
+            Transform next = null;
+            if (part.StartsWith("#")) next = t.GetChild(int.Parse(part.Substring(1)));
+            else foreach (Transform c in t) if (c.name == part && c.gameObject.activeSelf) { next = c; break; }
+            if (next == null) foreach (Transform c in t) if (c.name == part) { next = c; break; }
+            t = next ?? throw new ArgumentException("no node " + part + " in " + path);
+        }
+        return t;
+    }
+
+    static void Click(string path)
+    {
+        var go = Node(path).gameObject;
+        var toggle = go.GetComponents<Toggle>().FirstOrDefault();
+        if (toggle != null) toggle.Press();
+        else EventSystem.Click(go);
+        Wait(1f / 30f);
+    }
+
+    static void Show(string path)
+    {
+        var t = Node(path);
+        var rt = (RectTransform)t;
+        Console.WriteLine("{0}{1} pos={2} size={3} rot={4} scale={5}", t.name, Describe(t), rt.anchoredPosition, rt.rect.size, t.localEulerAngles, t.localScale);
+        Print(t, "  ");
+    }
+
+    static void Print(Transform t, string indent)
+    {
+        for (int i = 0; i < t.childCount; i++)
+        {
+            var c = t.GetChild(i);
+            if (!c.gameObject.activeSelf) continue;
+            Console.WriteLine("{0}#{1} {2}{3}", indent, i, c.name, Describe(c));
+            Print(c, indent + "  ");
+        }
+    }
+
+    static string Describe(Transform t)
+    {
+        var sb = new StringBuilder();
+        var go = t.gameObject;
+        foreach (var c in go.GetComponents<Component>())
+        {
+            if (c is InputField f) sb.Append(" [input \"" + f.text + "\"]");
+            else if (c is Text x) sb.Append(" \"" + x.text.Replace("\n", "\\n") + "\"");
+            else if (c is Toggle g) sb.Append(" [toggle " + (g.isOn ? "on" : "off") + "]");
+            else if (c is Scrollbar s) sb.Append(" [scrollbar " + s.value.ToString("0.##", CultureInfo.InvariantCulture) + "]");
+            else if (c is Image im && im.sprite != null) sb.Append(" [sprite " + im.sprite.name + " " + im.sprite.rect.width + "x" + im.sprite.rect.height + "]");
+            else if (c is Button b && !b.interactable) sb.Append(" [disabled]");
+            else if (c is UniWebView w) sb.Append(" [web " + w.url + (w.shown ? " shown" : "") + "]");
+        }
+        return sb.ToString();
+    }
+}
