@@ -19,7 +19,7 @@ static class Program
     static int Main(string[] args)
     {
         Console.OutputEncoding = Encoding.UTF8;
-        var assembly = typeof(AppConfig).Assembly;
+        var assembly = Assembly.Load("Assembly-CSharp");
         string className = args.Length > 0 && !args[0].Contains('=') ? args[0] : "VersionUpdate";
         var type = assembly.GetType(className);
         if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))

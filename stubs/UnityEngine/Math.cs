@@ -112,6 +112,7 @@ namespace UnityEngine
             double d = rad * Mathf.Rad2Deg % 360.0;
             if (d < 0) d += 360.0;
             if (d > 359.995) d = 0;
+            d += 0.0;
             return (float)d;
         }
 
