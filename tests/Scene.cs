@@ -21,6 +21,25 @@ public class Scene : IDisposable
         Canvas.AddComponent<Canvas>();
     }
 
+    /// <summary>The repository's root folder.</summary>
+    public static string Root
+    {
+        get
+        {
+            var dir = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "Memory.slnx"))) dir = Path.GetDirectoryName(dir);
+            return dir;
+        }
+    }
+
+    /// <summary>WebResources with the built asset bundle, as AppMain adds it.</summary>
+    internal WebResources LoadBundle()
+    {
+        var res = Canvas.AddComponent<WebResources>();
+        res.assetBundle = AssetBundle.LoadFromFile(Path.Combine(Root, "build", "scenes.unity3d"));
+        return res;
+    }
+
     public void Dispose()
     {
         Engine.Reset();

@@ -20,22 +20,30 @@ static class Program
     {
         Console.OutputEncoding = Encoding.UTF8;
         var assembly = Assembly.Load("Assembly-CSharp");
-        string className = args.Length > 0 && !args[0].Contains('=') ? args[0] : "VersionUpdate";
-        var type = assembly.GetType(className);
-        if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
-        {
-            Console.Error.WriteLine("no MonoBehaviour " + className + " in Assembly-CSharp");
-            return 2;
-        }
+        if (args.Length == 0 || args[0].Contains('=')) args = new[] { "VersionUpdate" }.Concat(args).ToArray();
 
         canvas = new GameObject("Canvas");
         canvas.AddComponent<Canvas>();
         canvas.SetActive(false);
-        var main = canvas.AddComponent(type);
-        foreach (var arg in args.Where(a => a.Contains('=')))
+        Component main = null;
+        foreach (var arg in args)
         {
             int eq = arg.IndexOf('=');
-            SetField(main, arg.Substring(0, eq), arg.Substring(eq + 1));
+            if (eq < 0)
+            {
+                var type = assembly.GetType(arg);
+                if (type == null || !typeof(MonoBehaviour).IsAssignableFrom(type))
+                {
+                    Console.Error.WriteLine("no MonoBehaviour " + arg + " in Assembly-CSharp");
+                    return 2;
+                }
+                // as in the scene, the component sits on its own node below the root canvas
+                var node = new GameObject(arg);
+                node.transform.SetParent(canvas.transform, false);
+                main = node.AddComponent(type);
+            }
+            else if (arg.StartsWith("layout=")) ApplyLayout(main == null ? canvas.transform : main.transform, arg.Substring(7));
+            else SetField(main, arg.Substring(0, eq), arg.Substring(eq + 1));
         }
         canvas.SetActive(true);
         Wait(1f / 30f);
@@ -97,10 +105,20 @@ static class Program
         var field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
             ?? throw new ArgumentException("no field " + name + " in " + type.Name);
         object v;
-        if (field.FieldType == typeof(TextAsset)) v = new TextAsset(File.ReadAllBytes(value.TrimStart('@'))) { name = Path.GetFileName(value.TrimStart('@')) };
+        if (field.FieldType == typeof(AssetBundle)) v = AssetBundle.LoadFromFile(value.TrimStart('@'));
+        else if (field.FieldType == typeof(TextAsset)) v = new TextAsset(File.ReadAllBytes(value.TrimStart('@'))) { name = Path.GetFileName(value.TrimStart('@')) };
         else if (field.FieldType.IsEnum) v = Enum.Parse(field.FieldType, value);
         else v = Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture);
         field.SetValue(target, v);
+    }
+
+    /// <summary>The nodes of a layout file (FILE, or FILE:NODE for the part below NODE) on a node, as the scene holds them.</summary>
+    static void ApplyLayout(Transform target, string spec)
+    {
+        int colon = spec.LastIndexOf(':');
+        string file = colon > 1 ? spec.Substring(0, colon) : spec, prefix = colon > 1 ? spec.Substring(colon + 1) + "/" : "";
+        var lines = File.ReadAllLines(file).Where(l => l.StartsWith(prefix)).Select(l => l.Substring(prefix.Length));
+        Layout.Apply(target, string.Join("\n", lines));
     }
 
     /// <summary>A node by names or #N (the Nth child) joined by '/', from the root canvas; nothing is created.</summary>

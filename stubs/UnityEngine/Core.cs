@@ -431,6 +431,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.Name == "m_GameObject" || f.DeclaringType == typeof(Behaviour) || f.DeclaringType == typeof(Object)) continue;
+                    if (f.DeclaringType == typeof(Transform) && (f.Name == "children" || f.Name == "m_Parent")) continue; // the clone's own tree (CloneTree)
                     object v = f.GetValue(src);
                     if (v is Events.UnityEventBase) v = Activator.CreateInstance(v.GetType(), true);
                     else if (v is Delegate) v = null;

@@ -14,7 +14,7 @@ namespace UnityEngine
     public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Menu = 319 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
+    public enum RuntimePlatform { OSXEditor = 0, WindowsPlayer = 2, WindowsWebPlayer = 5, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, WebGLPlayer = 17 }
 
     public static class Time
     {
@@ -146,6 +146,13 @@ namespace UnityEngine
         public TextAsset(byte[] bytes) { m_Bytes = bytes; }
         public byte[] bytes { get { return m_Bytes; } }
         public string text { get { return WWW.Decode(m_Bytes); } }
+        public override string ToString() { return text; }
+    }
+
+    /// <summary>The asset bundle cache: always ready (LoadFromCacheOrDownload just downloads here).</summary>
+    public static class Caching
+    {
+        public static bool ready { get { return true; } }
     }
 
     public class Texture : Object

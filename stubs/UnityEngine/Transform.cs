@@ -142,6 +142,12 @@ namespace UnityEngine
         }
         public void Rotate(Vector3 euler) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(euler); }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Rotate(float x, float y, float z, Space relativeTo)
+        {
+            var q = Quaternion.Euler(new Vector3(x, y, z));
+            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
+            else rotation = q * rotation;
+        }
         public void Translate(Vector3 v) { localPosition += v; }
     }
 

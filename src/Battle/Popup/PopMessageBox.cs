@@ -59,7 +59,7 @@ public class PopMessageBox : MonoBehaviour {
 		}
 	}
 
-	public void ShowBox(string str,float fmt,eCloseType ct,moxDelegateFunc funcOK,moxDelegateFunc funcCancel,object funcValues)
+	public void ShowBox(string str,float fmt,eCloseType ct,moxDelegateFunc funcOK = null,moxDelegateFunc funcCancel = null,object funcValues = null)
 	{
 		gameObject.SetActive (true);
 		_effectPart = transform.FindChild ("moveMain");
