@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -21,23 +22,25 @@ public class Scene : IDisposable
         Canvas.AddComponent<Canvas>();
     }
 
-    /// <summary>The repository's root folder.</summary>
-    public static string Root
-    {
-        get
-        {
-            var dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "Memory.slnx"))) dir = Path.GetDirectoryName(dir);
-            return dir;
-        }
-    }
+    /// <summary>The repository's root folder (the one above this file's folder).</summary>
+    public static string Root { get { return Path.GetDirectoryName(Folder()); } }
+    static string Folder([System.Runtime.CompilerServices.CallerFilePath] string file = "") { return Path.GetDirectoryName(file); }
 
     /// <summary>WebResources with the built asset bundle, as AppMain adds it.</summary>
     internal WebResources LoadBundle()
     {
         var res = Canvas.AddComponent<WebResources>();
-        res.assetBundle = AssetBundle.LoadFromFile(Path.Combine(Root, "build", "scenes.unity3d"));
+        res.www = new WWW("file:///" + Path.Combine(Root, "build", "scenes.unity3d"));
+        res.assetBundle = res.www.assetBundle;
         return res;
+    }
+
+    /// <summary>The lines of main.prefab below node, put on target as the scene holds them (the Player's layout=).</summary>
+    public static void Layout(GameObject target, string node)
+    {
+        var lines = File.ReadAllLines(Path.Combine(Root, "src", "Bundle", "main.prefab"))
+            .Where(l => l.StartsWith(node + "/")).Select(l => l.Substring(node.Length + 1));
+        UnityEngine.Layout.Apply(target.transform, string.Join("\n", lines));
     }
 
     public void Dispose()

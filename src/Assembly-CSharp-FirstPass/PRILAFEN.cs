@@ -212,7 +212,7 @@ public class ResourceManager : MonoBehaviour {
     }
 
     void Awake () {
-        LoadResourceXml ("F:/Unity3D/Projects/PRILAFEN/Assets/PRILAFEN/Resources/ImageSet.xml");
+        LoadResourceXml (RootResourceDir () + "/PRILAFEN/Resources/ImageSet.xml");
     }
 
     IEnumerator DownloadAndCache () {

@@ -234,7 +234,9 @@ public class UIMyPalace : MonoBehaviour
 
 		private void On_EditEnd(string value)
 		{
+			MemPalaceSets.palaceGroups.Remove(this.group.name);
 			this.group.name = value;
+			MemPalaceSets.palaceGroups.Add(value, this.group);
 			MemPalaceSets.IsDirty = true;
 			this.mName.text = value;
 		}

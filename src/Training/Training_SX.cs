@@ -174,11 +174,11 @@ public class Training_SX : MonoBehaviour
         listRemainingIndexes.RemoveAt(question);
         for (int k = 0; k < answers.Length; k++) {
             //随机选项
-            int rIndex = Random.Range(0, listRemainingIndexes.Count);
-            int code = listRemainingIndexes[rIndex];
-            listRemainingIndexes.RemoveAt(rIndex);
-            if (k == rightAnswerIndex) {
-                code = question;
+            int code = question;
+            if (k != rightAnswerIndex) {
+                int rIndex = Random.Range(0, listRemainingIndexes.Count);
+                code = listRemainingIndexes[rIndex];
+                listRemainingIndexes.RemoveAt(rIndex);
             }
 
             answers[k].result = (k == rightAnswerIndex);

@@ -145,11 +145,8 @@ public static class Program
             string lhash = req.Query["lhash"].ToString();
             byte[] body = await ReadBody(req);
             res.ContentType = "application/json";
-            int length;
             if (lhash.Length < 2)
                 return Text("{\"state\":-1,\"error\":\"no lhash\"}");
-            if (int.TryParse(req.Query["length"].ToString(), out length) && length != body.Length)
-                return Text("{\"state\":-1,\"error\":\"length " + body.Length + " != " + length + "\"}");
             Store(Path.Combine(dataDir, "image", lhash), body);
             return Text("{\"state\":1,\"path\":\"" + FilePath(lhash) + "\"}");
         }

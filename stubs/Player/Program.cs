@@ -102,14 +102,34 @@ static class Program
             name = name.Substring(dot + 1);
             target = null;
         }
-        var field = type.GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance)
-            ?? throw new ArgumentException("no field " + name + " in " + type.Name);
+        const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+        var field = type.GetField(name, all);
+        // else a field of another component of the node (one that a layout line put there, e.g. Scrollbar.handleRect)
+        if (field == null && target != null)
+            foreach (var c in main.GetComponents<Component>())
+                if ((field = c.GetType().GetField(name, all)) != null) { target = c; break; }
+        if (field == null) throw new ArgumentException("no field " + name + " in " + type.Name);
         object v;
         if (field.FieldType == typeof(AssetBundle)) v = AssetBundle.LoadFromFile(value.TrimStart('@'));
+        // a reference to nodes below the component's node: paths, several joined by ',' for an array
+        else if (field.FieldType == typeof(GameObject) || typeof(Component).IsAssignableFrom(field.FieldType)) v = Ref(main, value, field.FieldType);
+        else if (field.FieldType.IsArray && typeof(Component).IsAssignableFrom(field.FieldType.GetElementType()))
+        {
+            var paths = value.Split(',');
+            var a = Array.CreateInstance(field.FieldType.GetElementType(), paths.Length);
+            for (int i = 0; i < paths.Length; i++) a.SetValue(Ref(main, paths[i], field.FieldType.GetElementType()), i);
+            v = a;
+        }
         else if (field.FieldType == typeof(TextAsset)) v = new TextAsset(File.ReadAllBytes(value.TrimStart('@'))) { name = Path.GetFileName(value.TrimStart('@')) };
         else if (field.FieldType.IsEnum) v = Enum.Parse(field.FieldType, value);
         else v = Convert.ChangeType(value, field.FieldType, CultureInfo.InvariantCulture);
         field.SetValue(target, v);
+    }
+
+    static object Ref(Component main, string path, Type type)
+    {
+        var t = main.transform.FindChild(path);
+        return type == typeof(GameObject) ? t.gameObject : (object)t.GetComponent(type);
     }
 
     /// <summary>The nodes of a layout file (FILE, or FILE:NODE for the part below NODE) on a node, as the scene holds them.</summary>
@@ -177,6 +197,7 @@ static class Program
             else if (c is Image im && im.sprite != null) sb.Append(" [sprite " + im.sprite.name + " " + im.sprite.rect.width + "x" + im.sprite.rect.height + "]");
             else if (c is Button b && !b.interactable) sb.Append(" [disabled]");
             else if (c is UniWebView w) sb.Append(" [web " + w.url + (w.shown ? " shown" : "") + "]");
+            if (c is Graphic gr && gr.color != Color.white) sb.Append(" [color " + gr.color + "]");
         }
         return sb.ToString();
     }

@@ -248,7 +248,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Builds a GameObject from layout text: one line a node, "path Component Component ...", path relative to the root,
-    /// '#' starts a comment. The components are engine types (UnityEngine, UnityEngine.UI) by their names.
+    /// '#' starts a comment. The components are engine types (UnityEngine, UnityEngine.UI) by their names, or the
+    /// project's own (a scene's Icon, IconList, GridLayoutGroupNew ...).
     /// </summary>
     public static class Layout
     {
@@ -271,9 +272,13 @@ namespace UnityEngine
                 foreach (var comp in parts.Skip(1))
                 {
                     if (comp == "-inactive") { node.gameObject.SetActive(false); continue; }
-                    var t = typeof(GameObject).Assembly.GetType("UnityEngine.UI." + comp) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + comp);
-                    if (t == null) throw new ArgumentException("layout: no engine component " + comp);
-                    node.gameObject.GetComponent(t);
+                    // a Toggle's state as the prefab holds it: "-group" joins the ToggleGroup of its parent, "-on" is on
+                    if (comp == "-group") { node.GetComponent<UI.Toggle>().group = node.parent.GetComponent<UI.ToggleGroup>(); continue; }
+                    if (comp == "-on") { node.GetComponent<UI.Toggle>().isOn = true; continue; }
+                    var t = typeof(GameObject).Assembly.GetType("UnityEngine.UI." + comp) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + comp)
+                        ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(comp)).FirstOrDefault(x => x != null && typeof(Component).IsAssignableFrom(x));
+                    if (t == null) throw new ArgumentException("layout: no component " + comp);
+                    if (node.gameObject.GetComponentNoAdd(t) == null) node.gameObject.AddComponent(t);
                 }
             }
         }

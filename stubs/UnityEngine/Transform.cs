@@ -140,8 +140,7 @@ namespace UnityEngine
             if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(Vector3 euler) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(euler); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Rotate(float x, float y, float z) { Rotate(x, y, z, Space.Self); }
         public void Rotate(float x, float y, float z, Space relativeTo)
         {
             var q = Quaternion.Euler(new Vector3(x, y, z));

@@ -109,7 +109,9 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         public bool allowSwitchOff;
-        internal readonly List<Toggle> toggles = new List<Toggle>();
+        internal readonly ToggleList toggles = new ToggleList();
+        // an Instantiate'd group starts empty: its toggles join it when enabled, as in Unity
+        internal class ToggleList : List<Toggle>, ICloneableState { public object CloneState() { return new ToggleList(); } }
         internal void NotifyToggleOn(Toggle t) { foreach (var o in toggles.ToArray()) if (o != t && o.isOn) o.isOn = false; }
         public void SetAllTogglesOff() { foreach (var o in toggles.ToArray()) o.isOn = false; }
         public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
@@ -138,6 +140,7 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
+        protected override void OnEnable() { base.OnEnable(); if (m_Group != null && !m_Group.toggles.Contains(this)) m_Group.toggles.Add(this); }
         public void OnPointerClick(PointerEventData eventData) { Press(); }
         /// <summary>What a tap does: flips it (a toggle of a group that can't be switched off stays on).</summary>
         public void Press()
@@ -193,7 +196,7 @@ namespace UnityEngine.UI
     }
     public enum TouchScreenKeyboardType { Default, NumberPad = 4, PhonePad = 5 }
 
-    public class Scrollbar : Selectable
+    public class Scrollbar : Selectable, IDragHandler
     {
         public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public class ScrollEvent : UnityEvent<float> { }
@@ -209,6 +212,16 @@ namespace UnityEngine.UI
         }
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
         public int numberOfSteps { get { return m_Steps; } set { m_Steps = value; } }
+        /// <summary>What dragging does: the handle follows the pointer over the free length of its container (handleRect's parent).</summary>
+        public void OnDrag(PointerEventData e)
+        {
+            if (!IsActive() || !interactable || handleRect == null || handleRect.parent == null) return;
+            int axis = direction == Direction.LeftToRight || direction == Direction.RightToLeft ? 0 : 1;
+            float remaining = ((RectTransform)handleRect.parent).rect.size[axis] * (1f - size);
+            if (remaining <= 0f) return;
+            float d = e.delta[axis] / remaining;
+            value += direction == Direction.RightToLeft || direction == Direction.TopToBottom ? -d : d;
+        }
     }
 
     public class Slider : Selectable

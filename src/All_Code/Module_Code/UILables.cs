@@ -127,7 +127,7 @@ public class UILable : MonoBehaviour
             case Edit.Ing:
                 lableEdit.gameObject.SetActive(true);
                 descEdit.gameObject.SetActive(true);
-                imageEdit.gameObject.SetActive(false);
+                imageEdit.gameObject.SetActive(true);
                 remove.gameObject.SetActive(show_remove);
                 select.gameObject.SetActive(false);
 

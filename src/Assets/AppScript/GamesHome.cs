@@ -148,7 +148,7 @@ public class GamesHome : MonoBehaviour
                     go.gameObject.SetActive(false);
                 }
                 over.gameObject.SetActive(false);
-                Home.gameObject.SetActive(true);
+                ReturnHome();
             }
             else
             {

@@ -71,7 +71,7 @@ public class UserDataUpdate : MonoBehaviour {
         {
             if (!item.IsLocked && item.IsReady && item.xmlBytesCache != null)
             {
-                string _urlAdress = string.Format("{0}?User={1}&Sets={2}.xml.bytes", upLoadUrl, deviceInfo, item.PathName);
+                string _urlAdress = string.Format("{0}?User={1}&Sets={2}.xml.bytes", upLoadUrl, deviceInfo, item.Name);
                 WWW www = new WWW(_urlAdress, item.xmlBytesCache);
                 item.xmlBytesCache = null;
             }

@@ -48,7 +48,7 @@ public class UICodeGroupSetCodes : MonoBehaviour
 
 	public void UpdateCounts()
 	{
-		var c = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>();
+		var c = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>(true);
 		for(int i=0; i<c.Length; ++i)
 		{
 			c[i].UpdateCount();

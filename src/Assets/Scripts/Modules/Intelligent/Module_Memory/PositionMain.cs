@@ -100,7 +100,7 @@ public class PositionPerformance : MonoBehaviour
         if (!isInited)
         {
             isInited = true;
-            Enter();
+            InitGroup();
         }
     }
 

@@ -124,6 +124,7 @@ public class UIEditPalace : MonoBehaviour
             editLable.color = Color.black;
             CloseGroupItemEdit();
         }
+        imageEdit.gameObject.SetActive(v);
         IsEdited = v;
     }
 

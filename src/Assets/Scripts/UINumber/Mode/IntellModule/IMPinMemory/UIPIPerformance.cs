@@ -136,6 +136,8 @@ public class UIPIPerformance : MonoBehaviour
         t_item.alltime += t_item.atime;
         t_item.times++;
         line.IsDirty = true;
+        if (cnt >= UIPIMain.Self.cfg.need)
+            IntellModuleSets.Set(UIPIMain.Self.cfg.guid, 1.0f);
 
 
         result.text = string.Format("成绩统计\n\n<color=green>数量：前{0}位</color>\n" + "<color=green>正确率：{1}%</color>" + " {2}\n" + "<color=green>耗时：{3} </color>{4}", question.Length, strRightPercent,strTip,time,s_time);
