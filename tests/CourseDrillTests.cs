@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 using xmlSets;
@@ -12,8 +11,6 @@ using Xunit;
 /// PositionMemory, each opened from its step of IntellModuleHome (isNeedLoadConfigs, the bundle, main.prefab's lines).</summary>
 public class CourseDrillTests
 {
-    static string Root([CallerFilePath] string file = "") { return Path.GetDirectoryName(Path.GetDirectoryName(file)); }
-
     /// <summary>Forgets the course statics that outlive a scene: the config, the finished steps, the map records.</summary>
     static void ResetStatics()
     {
@@ -29,15 +26,13 @@ public class CourseDrillTests
     static Transform Open(Scene scene, string map, params string[] finished)
     {
         ResetStatics();
-        scene.Canvas.AddComponent<WebResources>().assetBundle = AssetBundle.LoadFromFile(Path.Combine(Root(), "build", "scenes.unity3d"));
+        scene.LoadBundle();
         File.WriteAllText(Path.Combine(scene.DataPath, "IntellModuleSets.xml.bytes"), "<Sets>" + string.Concat(
             finished.Select(g => "<Item guid=\"" + g + "\" value0=\"100\" value1=\"0\" value2=\"0\"/>")) + "</Sets>");
         AppMain.curModuleName = map;
         var home = scene.Canvas.transform.FindChild("IntellModuleHome");
         home.gameObject.SetActive(false);
-        var prefab = File.ReadAllLines(Path.Combine(Root(), "src", "Bundle", "main.prefab"))
-            .Where(l => l.StartsWith("IntellModule/")).Select(l => l.Substring("IntellModule/".Length));
-        Layout.Apply(home, string.Join("\n", prefab));
+        Scene.Layout(home.gameObject, "IntellModule");
         home.gameObject.AddComponent<IntellModuleHome>().isNeedLoadConfigs = true;
         home.gameObject.SetActive(true);
         Engine.Frame();

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using GlobalUtility;
 using UnityEngine;
 using UnityEngine.UI;
@@ -13,9 +12,6 @@ using Xunit;
 public class MemPalaceTests
 {
     static readonly string SetsName = "MemPalaceSets.xml.bytes";
-
-    /// <summary>The repository's folder from this file's path (Scene.Root looks above the build output, which may lie elsewhere).</summary>
-    static string Root([CallerFilePath] string file = "") { return Path.GetDirectoryName(Path.GetDirectoryName(file)); }
 
     /// <summary>Forgets the statics that outlive a scene: the palace sets, the loaded-set marks, the singletons.</summary>
     static void ResetStatics()
@@ -32,16 +28,11 @@ public class MemPalaceTests
     static Transform Open(Scene scene)
     {
         ResetStatics();
-        // AppConfig fixes the save path once per process (a scene's folder): it must be there, without a file yet
-        Directory.CreateDirectory(Path.GetDirectoryName(AppConfig.MemPalaceSetPath));
-        File.Delete(AppConfig.MemPalaceSetPath);
-        scene.Canvas.AddComponent<WebResources>().assetBundle = AssetBundle.LoadFromFile(Path.Combine(Root(), "build", "scenes.unity3d"));
+        scene.LoadBundle();
         scene.Canvas.AddComponent<ImageCloud>();
         scene.Canvas.AddComponent<CodeAutoSave>();
         var lib = scene.Canvas.transform.FindChild("CodeLibary");
-        var prefab = File.ReadAllLines(Path.Combine(Root(), "src", "Bundle", "main.prefab"))
-            .Where(l => l.StartsWith("CodeLibary/")).Select(l => l.Substring("CodeLibary/".Length));
-        Layout.Apply(lib, string.Join("\n", prefab));
+        Scene.Layout(lib.gameObject, "CodeLibary");
         lib.gameObject.AddComponent<UICodeLibary>().gameObject.SetActive(false);
         AppMain.mainPanel = scene.Canvas.transform.FindChild("MainPanel").gameObject;
         var node = scene.Canvas.transform.FindChild("MemPalace");

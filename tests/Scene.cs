@@ -9,13 +9,15 @@ using UnityEngine;
 public class Scene : IDisposable
 {
     public readonly GameObject Canvas;
-    public readonly string DataPath;
+    /// <summary>One folder for the process: AppConfig's paths are fixed once, as on the phone; each test starts it empty.</summary>
+    static readonly string dataPath = Path.Combine(Path.GetTempPath(), "memtest-" + Environment.ProcessId);
+    public string DataPath { get { return dataPath; } }
 
     public Scene()
     {
         Engine.Reset();
         UnityEngine.Random.InitState(1);
-        DataPath = Path.Combine(Path.GetTempPath(), "memtest-" + Guid.NewGuid().ToString("N"));
+        if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
         Directory.CreateDirectory(DataPath);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
         Canvas = new GameObject("Canvas");
