@@ -49,7 +49,7 @@ static class Program
         Wait(1f / 30f);
 
         string line;
-        while (!Application.quit && (line = Console.ReadLine()) != null)
+        while ((line = Console.ReadLine()) != null)
         {
             var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) continue;

@@ -9,7 +9,6 @@ using System.Reflection;
 namespace UnityEngine
 {
     public enum Space { World, Self }
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class Object
@@ -17,7 +16,6 @@ namespace UnityEngine
         internal bool destroyed;
         string m_Name = string.Empty;
         public virtual string name { get { return m_Name; } set { m_Name = value; } }
-        public HideFlags hideFlags { get; set; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b)
@@ -30,7 +28,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object o) { return o is Object ob ? this == ob : (o == null && destroyed); }
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-        public int GetInstanceID() { return GetHashCode(); }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
         public static Object Instantiate(Object original)
@@ -45,7 +42,6 @@ namespace UnityEngine
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
         public static void Destroy(Object obj, float t) { if (!IsNull(obj)) Engine.destroyQueue.Add(obj); }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object obj) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -54,14 +50,6 @@ namespace UnityEngine
         public Type m_Type0;
         public RequireComponent(Type t) { m_Type0 = t; }
     }
-    public class SerializeField : Attribute { }
-    public class HideInInspector : Attribute { }
-    public class ExecuteInEditMode : Attribute { }
-    public class DisallowMultipleComponent : Attribute { }
-    public class AddComponentMenu : Attribute { public AddComponentMenu(string s) { } }
-    public class HeaderAttribute : Attribute { public HeaderAttribute(string s) { } }
-    public class TooltipAttribute : Attribute { public TooltipAttribute(string s) { } }
-    public class RangeAttribute : Attribute { public RangeAttribute(float a, float b) { } }
 
     public class GameObject : Object
     {
@@ -269,12 +257,9 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout = true;
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine { routine = routine, owner = this };
@@ -285,15 +270,10 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string method) { return StartCoroutine((IEnumerator)Engine.Find(GetType(), method, 0).Invoke(this, null)); }
         public void StopCoroutine(Coroutine co) { if (co != null) co.done = true; }
         public void StopCoroutine(IEnumerator routine) { foreach (var co in Engine.coroutines) if (co.routine == routine) co.done = true; }
-        public void StopAllCoroutines() { foreach (var co in Engine.coroutines) if (co.owner == this) co.done = true; }
 
         public void Invoke(string method, float time) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = method, at = Time.time + time }); }
-        public void InvokeRepeating(string method, float time, float repeat) { Engine.invokes.Add(new Engine.Invocation { owner = this, method = method, at = Time.time + time, repeat = repeat }); }
         public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.owner == this); }
         public void CancelInvoke(string method) { Engine.invokes.RemoveAll(i => i.owner == this && i.method == method); }
-        public bool IsInvoking(string method) { return Engine.invokes.Exists(i => i.owner == this && i.method == method); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     /// <summary>
@@ -357,7 +337,7 @@ namespace UnityEngine
                 object r = m.Invoke(b, m.GetParameters().Length == 1 ? new[] { arg } : null);
                 if (r is IEnumerator e && b is MonoBehaviour mb) mb.StartCoroutine(e);
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
             return true;
         }
 
@@ -452,7 +432,7 @@ namespace UnityEngine
             co.waitFor = null;
             bool more;
             try { more = co.routine.MoveNext(); }
-            catch (Exception e) { Debug.LogException(e); more = false; }
+            catch (Exception e) { Debug.LogError(e); more = false; }
             if (!more) { co.done = true; return; }
             object y = co.routine.Current;
             if (y is WaitForSeconds ws) co.waitFor = new WaitForSeconds(Time.time + ws.seconds);
@@ -488,7 +468,6 @@ namespace UnityEngine
             UI.LayoutGroup.LayoutPass();
             foreach (var o in destroyQueue.ToArray()) DestroyNow(o);
             destroyQueue.Clear();
-            Input.EndFrame();
         }
 
         /// <summary>Runs frames of 1/30 s for the given time.</summary>

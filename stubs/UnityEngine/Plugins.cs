@@ -43,7 +43,6 @@ public class UniWebView : MonoBehaviour
     public void Load(string url) { this.url = url; Load(); }
     public void Show() { shown = true; }
     public void Hide() { shown = false; }
-    public void Reload() { Load(); }
 
     void Update()
     {

@@ -21,22 +21,16 @@ namespace UnityEngine
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 30f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get { return time; } }
-        public static float timeScale { get; set; } = 1f;
     }
 
     public static class Screen
     {
         public static int width { get { return 720; } }
         public static int height { get { return 1280; } }
-        public static float dpi { get { return 320f; } }
-        public static bool fullScreen { get; set; }
-        public static int sleepTimeout { get; set; }
     }
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public Vector2 deltaPosition;
         public TouchPhase phase;
@@ -46,21 +40,16 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>(), next = new HashSet<KeyCode>();
-        static bool mouseDown, mouseUp, mouseHeld, nextMouseDown, nextMouseUp;
+        static bool mouseDown, mouseUp, nextMouseDown, nextMouseUp;
         static readonly List<Touch> touchList = new List<Touch>();
         static Touch? nextTouch;
 
         public static Vector3 mousePosition { get; private set; }
         public static bool GetKeyDown(KeyCode k) { return down.Contains(k); }
-        public static bool GetKeyUp(KeyCode k) { return down.Contains(k); }
-        public static bool GetKey(KeyCode k) { return down.Contains(k); }
         public static bool GetMouseButtonDown(int b) { return b == 0 && mouseDown; }
         public static bool GetMouseButtonUp(int b) { return b == 0 && mouseUp; }
-        public static bool GetMouseButton(int b) { return b == 0 && mouseHeld; }
         public static int touchCount { get { return touchList.Count; } }
         public static Touch[] touches { get { return touchList.ToArray(); } }
-        public static Touch GetTouch(int i) { return touchList[i]; }
-        public static bool multiTouchEnabled { get; set; }
 
         /// <summary>Presses a key for the next frame.</summary>
         public static void PressKey(KeyCode k) { next.Add(k); }
@@ -82,13 +71,11 @@ namespace UnityEngine
             {
                 touchList.Add(nextTouch.Value);
                 mousePosition = nextTouch.Value.position;
-                mouseHeld = nextTouch.Value.phase != TouchPhase.Ended;
                 if (nextTouch.Value.phase == TouchPhase.Ended) nextTouch = null;
                 else { var t = nextTouch.Value; t.phase = TouchPhase.Stationary; t.deltaPosition = Vector2.zero; nextTouch = t; }
             }
         }
-        internal static void EndFrame() { }
-        internal static void Reset() { down.Clear(); next.Clear(); touchList.Clear(); nextTouch = null; mouseDown = mouseUp = mouseHeld = false; }
+        internal static void Reset() { down.Clear(); next.Clear(); touchList.Clear(); nextTouch = null; mouseDown = mouseUp = false; }
     }
 
     public static class Application
@@ -109,11 +96,7 @@ namespace UnityEngine
             get { return Environment.GetEnvironmentVariable("UNITY_OFFLINE") == "1" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork; }
         }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static int targetFrameRate { get; set; } = 30;
-        public static void Quit() { Debug.Log("Application.Quit"); quit = true; }
-        public static bool quit;
-        public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
     }
 
     public static class SystemInfo
@@ -126,18 +109,15 @@ namespace UnityEngine
                 return string.IsNullOrEmpty(id) ? "device-" + Environment.MachineName : id;
             }
         }
-        public static string deviceModel { get { return "Stand-in"; } }
     }
 
     public static class Debug
     {
         /// <summary>Where the log goes (the Player sets stderr); null drops it.</summary>
         public static TextWriter Output = Console.Error;
-        public static bool isDebugBuild { get { return true; } }
         public static void Log(object message) { Output?.WriteLine(message); }
         public static void LogWarning(object message) { Output?.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Output?.WriteLine("Error: " + message); }
-        public static void LogException(Exception e) { Output?.WriteLine("Exception: " + e); }
     }
 
     public class TextAsset : Object
@@ -161,14 +141,11 @@ namespace UnityEngine
         public virtual int height { get; protected set; }
     }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-
     /// <summary>Carries the image bytes and the size read from a PNG header; no pixels are drawn.</summary>
     public class Texture2D : Texture
     {
         public byte[] data;
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { }
         public bool LoadImage(byte[] bytes)
         {
             if (bytes == null || bytes.Length < 24 || bytes[1] != 'P' || bytes[2] != 'N' || bytes[3] != 'G') return false;
@@ -177,8 +154,6 @@ namespace UnityEngine
             height = (bytes[20] << 24) | (bytes[21] << 16) | (bytes[22] << 8) | bytes[23];
             return true;
         }
-        public byte[] EncodeToPNG() { return data; }
-        public void Apply() { }
         static Texture2D s_White;
         public static Texture2D whiteTexture { get { return s_White ?? (s_White = new Texture2D(4, 4) { name = "white" }); } }
     }
@@ -323,7 +298,6 @@ namespace UnityEngine
                 done = true;
             });
         }
-        public WWW(string url, WWWForm form) : this(url, form.data) { }
 
         public static string Rewrite(string url)
         {
@@ -360,19 +334,7 @@ namespace UnityEngine
         }
         public AssetBundle assetBundle { get { return done && m_Error == null ? AssetBundle.CreateFromMemoryImmediate(bytes) : null; } }
         public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s); }
         public void Dispose() { }
-    }
-
-    public class WWWForm
-    {
-        readonly MemoryStream m = new MemoryStream();
-        public void AddField(string name, string value)
-        {
-            var s = (m.Length > 0 ? "&" : "") + Uri.EscapeDataString(name) + "=" + Uri.EscapeDataString(value);
-            var b = Encoding.UTF8.GetBytes(s); m.Write(b, 0, b.Length);
-        }
-        public byte[] data { get { return m.ToArray(); } }
     }
 
     public class Camera : Behaviour
@@ -380,15 +342,8 @@ namespace UnityEngine
         public static Camera main { get { return null; } }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour
     {
-        public RenderMode renderMode;
-        public float scaleFactor = 1f;
-        public int sortingOrder;
-        public bool overrideSorting;
-        public Camera worldCamera;
     }
 
     public static class RectTransformUtility
@@ -401,11 +356,6 @@ namespace UnityEngine
         {
             var local = rt.InverseTransformPoint(ScreenToCanvas(screenPoint));
             return rt.rect.Contains(local);
-        }
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rt, Vector2 screenPoint, Camera cam, out Vector2 local)
-        {
-            local = rt.InverseTransformPoint(ScreenToCanvas(screenPoint));
-            return true;
         }
         // The root canvas's centre is its origin; screen (0,0) is its bottom left.
         static Vector3 ScreenToCanvas(Vector2 p) { return new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, 0); }

@@ -8,93 +8,31 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-
-    public class Font : Object { }
-    public class Material : Object { }
 
     public class Graphic : UIBehaviour
     {
         public virtual Color color { get; set; } = Color.white;
-        public bool raycastTarget = true;
-        public Material material;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
         public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-        public virtual void SetAllDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
-        public void CrossFadeColor(Color target, float duration, bool ignoreTimeScale, bool useAlpha) { color = target; }
     }
 
-    public class MaskableGraphic : Graphic { public bool maskable = true; }
-
-    public class Text : MaskableGraphic
+    public class Text : Graphic
     {
         string m_Text = string.Empty;
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
         public int fontSize = 14;
-        public Font font;
-        public FontStyle fontStyle;
-        public TextAnchor alignment;
-        public bool supportRichText = true;
-        public bool resizeTextForBestFit;
-        public int resizeTextMinSize, resizeTextMaxSize = 40;
-        public float lineSpacing = 1f;
-        public HorizontalWrapMode horizontalOverflow;
-        public VerticalWrapMode verticalOverflow;
-        /// <summary>Estimated: a glyph is one font size wide (half for ASCII).</summary>
-        public float preferredWidth { get { return text.Sum(ch => ch < 128 ? fontSize * 0.5f : fontSize); } }
-        public float preferredHeight { get { return (text.Count(ch => ch == '\n') + 1) * fontSize * lineSpacing; } }
     }
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
         public Sprite sprite;
-        public Sprite overrideSprite { get { return sprite; } set { sprite = value; } }
-        public Type type;
-        public FillMethod fillMethod;
-        public float fillAmount = 1f;
-        public bool fillClockwise = true;
-        public int fillOrigin;
-        public bool preserveAspect;
         public void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = sprite.rect.size; }
-    }
-
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
-    }
-
-    public class Outline : UIBehaviour { public Color effectColor; }
-    public class Shadow : UIBehaviour { public Color effectColor; }
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class CanvasScaler : UIBehaviour { }
-    public class GraphicRaycaster : UIBehaviour { }
-
-    public struct ColorBlock
-    {
-        public Color normalColor, highlightedColor, pressedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
     }
 
     public class Selectable : UIBehaviour
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
         bool m_Interactable = true;
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
-        public Graphic targetGraphic;
-        public Transition transition = Transition.ColorTint;
-        public ColorBlock colors;
-        public Image image { get { return targetGraphic as Image ?? GetComponent<Image>(); } set { targetGraphic = value; } }
-        public bool IsInteractable() { return m_Interactable; }
-        public virtual void Select() { }
     }
 
     public class Button : Selectable, IPointerClickHandler
@@ -113,15 +51,12 @@ namespace UnityEngine.UI
         // an Instantiate'd group starts empty: its toggles join it when enabled, as in Unity
         internal class ToggleList : List<Toggle>, ICloneableState { public object CloneState() { return new ToggleList(); } }
         internal void NotifyToggleOn(Toggle t) { foreach (var o in toggles.ToArray()) if (o != t && o.isOn) o.isOn = false; }
-        public void SetAllTogglesOff() { foreach (var o in toggles.ToArray()) o.isOn = false; }
-        public bool AnyTogglesOn() { return toggles.Any(t => t.isOn); }
     }
 
     public class Toggle : Selectable, IPointerClickHandler
     {
         public class ToggleEvent : UnityEvent<bool> { }
         public ToggleEvent onValueChanged = new ToggleEvent();
-        public Graphic graphic;
         ToggleGroup m_Group;
         bool m_IsOn;
         public ToggleGroup group
@@ -153,23 +88,11 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
+        public enum ContentType { Standard }
         public class SubmitEvent : UnityEvent<string> { }
         public class OnChangeEvent : UnityEvent<string> { }
         public SubmitEvent onEndEdit = new SubmitEvent();
         public OnChangeEvent onValueChanged = new OnChangeEvent();
-        public OnChangeEvent onValueChange { get { return onValueChanged; } set { onValueChanged = value; } }
-        public ContentType contentType;
-        public LineType lineType;
-        public InputType inputType;
-        public TouchScreenKeyboardType keyboardType;
-        public int characterLimit;
-        public bool readOnly;
-        public Text textComponent;
-        public Graphic placeholder;
-        public bool isFocused { get; private set; }
         string m_Text = string.Empty;
         public string text
         {
@@ -177,24 +100,19 @@ namespace UnityEngine.UI
             set
             {
                 value = value ?? string.Empty;
-                if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
                 if (m_Text == value) return;
                 m_Text = value;
-                if (textComponent != null) textComponent.text = value;
                 onValueChanged.Invoke(value);
             }
         }
-        public void ActivateInputField() { isFocused = true; }
-        public void DeactivateInputField() { isFocused = false; }
         /// <summary>What typing does: sets the text and ends the edit.</summary>
         public void Type(string value)
         {
-            if (!IsActive() || !interactable || readOnly) return;
+            if (!IsActive() || !interactable) return;
             text = value;
             onEndEdit.Invoke(text);
         }
     }
-    public enum TouchScreenKeyboardType { Default, NumberPad = 4, PhonePad = 5 }
 
     public class Scrollbar : Selectable, IDragHandler
     {
@@ -204,14 +122,12 @@ namespace UnityEngine.UI
         public RectTransform handleRect;
         public Direction direction;
         float m_Value, m_Size = 0.2f;
-        int m_Steps;
         public float value
         {
-            get { float v = m_Value; if (m_Steps > 1) v = Mathf.Round(v * (m_Steps - 1)) / (m_Steps - 1); return v; }
+            get { return m_Value; }
             set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(this.value); }
         }
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
-        public int numberOfSteps { get { return m_Steps; } set { m_Steps = value; } }
         /// <summary>What dragging does: the handle follows the pointer over the free length of its container (handleRect's parent).</summary>
         public void OnDrag(PointerEventData e)
         {
@@ -222,36 +138,6 @@ namespace UnityEngine.UI
             float d = e.delta[axis] / remaining;
             value += direction == Direction.RightToLeft || direction == Direction.TopToBottom ? -d : d;
         }
-    }
-
-    public class Slider : Selectable
-    {
-        public class SliderEvent : UnityEvent<float> { }
-        public SliderEvent onValueChanged = new SliderEvent();
-        public float minValue, maxValue = 1f;
-        float m_Value;
-        public float value { get { return m_Value; } set { float v = Mathf.Clamp(value, minValue, maxValue); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-    }
-
-    public class ScrollRect : UIBehaviour
-    {
-        public RectTransform content;
-        public bool horizontal, vertical = true;
-        public Vector2 normalizedPosition;
-        public float verticalNormalizedPosition { get { return normalizedPosition.y; } set { normalizedPosition.y = value; } }
-        public float horizontalNormalizedPosition { get { return normalizedPosition.x; } set { normalizedPosition.x = value; } }
-    }
-
-    public class LayoutElement : UIBehaviour
-    {
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-        public bool ignoreLayout;
-    }
-
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
     }
 
     public interface ILayoutElement { void CalculateLayoutInputHorizontal(); void CalculateLayoutInputVertical(); }
@@ -266,13 +152,11 @@ namespace UnityEngine.UI
     {
         static readonly HashSet<LayoutGroup> dirty = new HashSet<LayoutGroup>();
 
-        [SerializeField] protected RectOffset m_Padding = new RectOffset();
-        [SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+        protected RectOffset m_Padding = new RectOffset();
         protected DrivenRectTransformTracker m_Tracker;
         readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
 
         public RectOffset padding { get { return m_Padding; } set { m_Padding = value; SetDirty(); } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; SetDirty(); } }
         protected RectTransform rectTransform { get { return (RectTransform)transform; } }
         protected List<RectTransform> rectChildren { get { return m_RectChildren; } }
 
@@ -282,8 +166,6 @@ namespace UnityEngine.UI
             foreach (Transform t in transform)
             {
                 if (!t.gameObject.activeInHierarchy) continue;
-                var le = t.gameObject.GetComponentNoAdd(typeof(LayoutElement)) as LayoutElement;
-                if (le != null && le.ignoreLayout) continue;
                 m_RectChildren.Add((RectTransform)t);
             }
         }
@@ -291,21 +173,15 @@ namespace UnityEngine.UI
         public abstract void SetLayoutHorizontal();
         public abstract void SetLayoutVertical();
 
-        public virtual float minWidth { get { return padding.horizontal; } }
-        public virtual float minHeight { get { return padding.vertical; } }
-
         protected override void OnEnable() { base.OnEnable(); SetDirty(); }
         protected override void OnDisable() { m_Tracker.Clear(); base.OnDisable(); }
 
         protected void SetDirty() { dirty.Add(this); }
 
+        /// <summary>Where the children start (the children are aligned to the upper left).</summary>
         protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
         {
-            float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
-            float availableSpace = rectTransform.rect.size[axis];
-            float surplusSpace = availableSpace - requiredSpace;
-            float alignmentOnAxis = axis == 0 ? ((int)childAlignment % 3) * 0.5f : ((int)childAlignment / 3) * 0.5f;
-            return (axis == 0 ? padding.left : padding.top) + surplusSpace * alignmentOnAxis;
+            return axis == 0 ? padding.left : padding.top;
         }
 
         /// <summary>Places the child from the top left of this rect, along one axis.</summary>
@@ -349,11 +225,9 @@ namespace UnityEngine.UI
 
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
-        [SerializeField] protected float m_Spacing;
-        [SerializeField] protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
+        protected float m_Spacing;
+        protected bool m_ChildForceExpandWidth = true, m_ChildForceExpandHeight = true;
         public float spacing { get { return m_Spacing; } set { m_Spacing = value; SetDirty(); } }
-        public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; SetDirty(); } }
-        public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; SetDirty(); } }
 
         public override void CalculateLayoutInputVertical() { }
 
@@ -384,12 +258,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, false); }
-        public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
-    }
-
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
     {
         public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, true); }
@@ -402,18 +270,17 @@ namespace UnityEngine.UI
         public enum Axis { Horizontal, Vertical }
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
 
-        [SerializeField] protected Corner m_StartCorner;
-        [SerializeField] protected Axis m_StartAxis;
-        [SerializeField] protected Vector2 m_CellSize = new Vector2(100, 100);
-        [SerializeField] protected Vector2 m_Spacing;
-        [SerializeField] protected Constraint m_Constraint;
-        [SerializeField] protected int m_ConstraintCount = 2;
+        protected Corner m_StartCorner;
+        protected Axis m_StartAxis;
+        protected Vector2 m_CellSize = new Vector2(100, 100);
+        protected Vector2 m_Spacing;
+        protected Constraint m_Constraint;
+        protected int m_ConstraintCount = 2;
 
         public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; SetDirty(); } }
         public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; SetDirty(); } }
         public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; SetDirty(); } }
         public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; SetDirty(); } }
-        public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; SetDirty(); } }
         public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Math.Max(1, value); SetDirty(); } }
 
         public override void CalculateLayoutInputVertical() { }
