@@ -301,7 +301,7 @@ public class Answer_JY : MonoBehaviour
     {
         gameObject.SetActive(true);
 
-        startAnswerTime = Time.time;
+        recordLinkTime = startAnswerTime = Time.time;
 
         CreateLinker();
         InitGroup();
