@@ -9,7 +9,7 @@ using Xunit;
 
 /// <summary>The Codes section (issues 4 and 5): UICodeHome with its group list, code grid, labels, the familiarity (SX)
 /// and link (JY) trainings, their statistics and charts, and CodeAutoSave, on the bundle's code sets.</summary>
-public class CodesTests
+public class CodesTests : SceneTests
 {
     const string List = "Handle/Pages/AllCode/UICodeGroupSet", Group = "AllCodeModule/UICodeGroup";
     const string SX = Group + "/Choises/[Training-SXCode]", JY = Group + "/Choises/[Training-JYCode]";
@@ -50,9 +50,6 @@ public class CodesTests
         return node;
     }
 
-    static void Click(Transform t) { t.GetComponent<Button>().Press(); Engine.Frame(); }
-    static void Type(Transform t, string text) { t.GetComponent<InputField>().Type(text); Engine.Frame(); }
-    static string Text(Transform t) { return t.GetComponent<Text>().text; }
     static Transform[] Shown(Transform t, string name) { return t.Cast<Transform>().Where(c => c.gameObject.activeSelf && c.name == name).ToArray(); }
     static Transform GroupItem(Transform home, string name) { return Shown(home.FindChild(List + "/Codes/Scrollbar/Handle"), "CodeGroupTmp(Clone)").First(t => Text(t.FindChild("Name")) == name); }
     static CodeGroup Model(string name) { return CodeGroupSet.Self.FindByName(name); }

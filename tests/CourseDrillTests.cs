@@ -9,39 +9,11 @@ using Xunit;
 
 /// <summary>The drills of the course map (issue 7, part B): PokerMemory, PIMemory, PhoneNumber, ClassicsMemory,
 /// PositionMemory, each opened from its step of IntellModuleHome (isNeedLoadConfigs, the bundle, main.prefab's lines).</summary>
-public class CourseDrillTests
+public class CourseDrillTests : SceneTests
 {
-    /// <summary>Forgets the course statics that outlive a scene: the config, the finished steps, the map records.</summary>
-    static void ResetStatics()
-    {
-        IntellModuleConfig.dicIMCfgs.Clear();
-        IntellModuleConfig.dicIMLines.Clear();
-        IntellModuleConfig.dicIMMaps.Clear();
-        ((HashSet<string>)typeof(IntellModuleConfig).GetField("hasLoadedCfg", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
-        IntellModuleSets.dicItems.Clear();
-        IntellModuleSetsEx.dicSetModules.Clear();
-    }
+    /// <summary>The course map of a guid as the Player opens it, with the steps given finished.</summary>
+    static Transform Open(Scene scene, string map, params string[] finished) { return CourseMapTests.Open(scene, map, finished); }
 
-    /// <summary>The course map of a guid as the Player opens it; the steps given are finished, as a saved IntellModuleSets holds them.</summary>
-    static Transform Open(Scene scene, string map, params string[] finished)
-    {
-        ResetStatics();
-        scene.LoadBundle();
-        File.WriteAllText(Path.Combine(scene.DataPath, "IntellModuleSets.xml.bytes"), "<Sets>" + string.Concat(
-            finished.Select(g => "<Item guid=\"" + g + "\" value0=\"100\" value1=\"0\" value2=\"0\"/>")) + "</Sets>");
-        AppMain.curModuleName = map;
-        var home = scene.Canvas.transform.FindChild("IntellModuleHome");
-        home.gameObject.SetActive(false);
-        Scene.Layout(home.gameObject, "IntellModule");
-        home.gameObject.AddComponent<IntellModuleHome>().isNeedLoadConfigs = true;
-        home.gameObject.SetActive(true);
-        Engine.Frame();
-        return home;
-    }
-
-    static void Click(Transform t) { t.GetComponent<Button>().Press(); Engine.Frame(); }
-    static string Text(Transform t) { return t.GetComponent<Text>().text; }
-    static void Escape() { Input.PressKey(KeyCode.Escape); Engine.Frame(); }
 
     /// <summary>Opens step n of the first line of the map; returns the drill's node.</summary>
     static Transform Enter(Transform home, int n, string drill)

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using GlobalUtility;
@@ -14,11 +13,9 @@ using Xunit;
 
 /// <summary>The course map (issue 7, part A): IntellModuleHome with its route, intro and community page,
 /// and the drills Video, Exam, KnowCodes, NumbersMemory and HtmlView, on the bundle's IntellModuleConfig.</summary>
-public class CourseMapTests
+public class CourseMapTests : SceneTests
 {
     static readonly Color Current = new Color(1, 0, 0, 1), Finished = new Color(0, 0.4862745f, 0.7764706f, 1), Closed = new Color(0.2f, 0.2f, 0.2f, 0.2f);
-
-    static string Root([CallerFilePath] string file = "") { return Path.GetDirectoryName(Path.GetDirectoryName(file)); }
 
     /// <summary>Forgets the statics that outlive a scene: the course config and records, the code sets, the video player.</summary>
     static void ResetStatics()
@@ -37,18 +34,16 @@ public class CourseMapTests
     }
 
     /// <summary>The section as the Player starts it (bundle, isNeedLoadConfigs, AppMain.curModuleName = map), with records of finished steps.</summary>
-    static Transform Open(Scene scene, string map, params string[] finished)
+    internal static Transform Open(Scene scene, string map, params string[] finished)
     {
         ResetStatics();
         var sets = string.Concat(finished.Select(g => "<Item guid=\"" + g + "\" value0=\"" + (g.EndsWith("Video") ? 3 : 1) + "\" value1=\"0\" value2=\"0\"/>"));
         File.WriteAllText(Path.Combine(scene.DataPath, "IntellModuleSets.xml.bytes"), "<?xml version=\"1.0\" encoding=\"utf-8\"?><Sets>" + sets + "</Sets>");
-        scene.Canvas.AddComponent<WebResources>().assetBundle = AssetBundle.LoadFromFile(Path.Combine(Root(), "build", "scenes.unity3d"));
+        scene.LoadBundle();
         AppMain.curModuleName = map;
         AppMain.mainPanel = scene.Canvas.transform.FindChild("MainPanel").gameObject;
         var node = scene.Canvas.transform.FindChild("IntellModule");
-        var prefab = File.ReadAllLines(Path.Combine(Root(), "src", "Bundle", "main.prefab"))
-            .Where(l => l.StartsWith("IntellModule/")).Select(l => l.Substring("IntellModule/".Length));
-        Layout.Apply(node, string.Join("\n", prefab));
+        Scene.Layout(node.gameObject, "IntellModule");
         node.gameObject.SetActive(false);
         node.gameObject.AddComponent<IntellModuleHome>().isNeedLoadConfigs = true;
         AppMain.SetMainPanelActive(false);
@@ -57,8 +52,6 @@ public class CourseMapTests
         return node;
     }
 
-    static void Click(Transform t) { t.GetComponent<Button>().Press(); Engine.Frame(); }
-    static string Text(Transform t) { return t.GetComponent<Text>().text; }
     static Transform Step(Transform home, int line, int idx) { return home.FindChild("Home/Handle").GetChild(line).FindChild("body/Item" + idx); }
     static Color NameColor(Transform home, int line, int idx) { return Step(home, line, idx).FindChild("right/Name").GetComponent<Text>().color; }
     static string Progress(Transform home) { return Text(home.FindChild("Home/Handle/[Head]/Progress/Image/Text")); }
@@ -214,7 +207,6 @@ public class CourseMapTests
         using (var scene = new Scene())
         {
             var home = Open(scene, "IM.NumbersMemory", "NM.Video", "NM.Know", "NM.Exam");
-            Directory.CreateDirectory(Path.GetDirectoryName(AppConfig.IntellModuleSetsPath));
             scene.Canvas.AddComponent<CodeAutoSave>();
             var nm = Module(home, "NumbersMemory");
             string Try(int wrong)

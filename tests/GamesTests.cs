@@ -10,7 +10,7 @@ using Xunit;
 
 /// <summary>The four memory games (issue 9): GamesHome opened for AppMain.curModuleName, as AppMain joins it
 /// (the section hidden until its icon opens it), with GamesOver and the best scores of GamesSets.</summary>
-public class GamesTests
+public class GamesTests : SceneTests
 {
     static readonly string SetsName = "GamesSets.xml.bytes";
 
@@ -27,9 +27,6 @@ public class GamesTests
                                   typeof(MagicWallGame), typeof(StroopTestGame), typeof(CodeAutoSave) })
             t.GetField("_This", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         AppMain.mainPanel = null;
-        // AppConfig fixes the save path once per process (a scene's folder): it must be there, without a file yet
-        Directory.CreateDirectory(Path.GetDirectoryName(AppConfig.GamesSetsPath));
-        File.Delete(AppConfig.GamesSetsPath);
     }
 
     /// <summary>The section as AppMain sets it up, opened by the icon of the game; returns the Games node.</summary>
@@ -47,8 +44,6 @@ public class GamesTests
         return node;
     }
 
-    static void Click(Transform t) { t.GetComponent<Button>().Press(); Engine.Frame(); }
-    static string Text(Transform t) { return t.GetComponent<Text>().text; }
     static bool Shown(Transform t) { return t.gameObject.activeInHierarchy; }
     static Transform[] Tiles(Transform handle) { return handle.Cast<Transform>().Where(t => t.gameObject.activeSelf).ToArray(); }
 

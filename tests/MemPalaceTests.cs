@@ -9,7 +9,7 @@ using Xunit;
 
 /// <summary>The memory palace (issue 8): UIMemPalace with its list UIMyPalace and one palace UIEditPalace,
 /// joined as AppMain joins them (the bundle, ImageCloud, UICodeLibary, CodeAutoSave, the section hidden until its icon opens it).</summary>
-public class MemPalaceTests
+public class MemPalaceTests : SceneTests
 {
     static readonly string SetsName = "MemPalaceSets.xml.bytes";
 
@@ -44,10 +44,7 @@ public class MemPalaceTests
         return node;
     }
 
-    static void Click(Transform t) { t.GetComponent<Button>().Press(); Engine.Frame(); }
     static void Toggle(Transform t) { t.GetComponent<Toggle>().Press(); Engine.Frame(); }
-    static void Type(Transform t, string text) { t.GetComponent<InputField>().Type(text); Engine.Frame(); }
-    static string Text(Transform t) { return t.GetComponent<Text>().text; }
 
     /// <summary>The shown list item of a palace by its name.</summary>
     static Transform Palace(Transform mem, string name)

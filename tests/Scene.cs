@@ -51,3 +51,12 @@ public class Scene : IDisposable
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }
 }
+
+/// <summary>What a tap, typing and Escape do, each followed by a frame, for the tests of the app's screens.</summary>
+public abstract class SceneTests
+{
+    protected static void Click(Transform t) { t.GetComponent<UnityEngine.UI.Button>().Press(); Engine.Frame(); }
+    protected static void Type(Transform t, string text) { t.GetComponent<UnityEngine.UI.InputField>().Type(text); Engine.Frame(); }
+    protected static string Text(Transform t) { return t.GetComponent<UnityEngine.UI.Text>().text; }
+    protected static void Escape() { Input.PressKey(KeyCode.Escape); Engine.Frame(); }
+}

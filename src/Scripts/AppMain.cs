@@ -93,6 +93,8 @@ public class AppMain : MonoBehaviour
         icon.GetComponent<Button>().onClick.AddListener(() =>
         {
             curModuleName = moduleName;
+            // 记忆宫殿会把图片库移到自己下面,其他模块用时放回来
+            UICodeLibary.Self.transform.SetParent(transform, false);
             SetMainPanelActive(false);
             module.SetActive(true);
         });
