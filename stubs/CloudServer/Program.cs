@@ -136,7 +136,7 @@ public static class Program
         {
             string lhash = req.Query["lhash"].ToString();
             res.ContentType = "application/json";
-            if (lhash.Length < 2 || !File.Exists(Path.Combine(dataDir, "image", lhash)))
+            if (!File.Exists(Path.Combine(dataDir, "image", lhash)))
                 return Text("{\"state\":1}");
             return Text("{\"state\":2,\"path\":\"" + FilePath(lhash) + "\"}");
         }
@@ -145,8 +145,6 @@ public static class Program
             string lhash = req.Query["lhash"].ToString();
             byte[] body = await ReadBody(req);
             res.ContentType = "application/json";
-            if (lhash.Length < 2)
-                return Text("{\"state\":-1,\"error\":\"no lhash\"}");
             Store(Path.Combine(dataDir, "image", lhash), body);
             return Text("{\"state\":1,\"path\":\"" + FilePath(lhash) + "\"}");
         }
@@ -183,14 +181,10 @@ public static class Program
         }
     }
 
-    // Written to DIR/tmp first, so a reader (or the file list) never sees half a file.
     static void Store(string file, byte[] bytes)
     {
         Directory.CreateDirectory(Path.GetDirectoryName(file));
-        Directory.CreateDirectory(Path.Combine(dataDir, "tmp"));
-        string tmp = Path.Combine(dataDir, "tmp", Guid.NewGuid().ToString("N"));
-        File.WriteAllBytes(tmp, bytes);
-        File.Move(tmp, file, true);
+        File.WriteAllBytes(file, bytes);
     }
 
     // SHA1, uppercase hex: as VersionUpdate.ComputeHash.
