@@ -88,8 +88,6 @@ namespace GlobalUtility
         public static void Save()
         {
             XmlDocument doc = new XmlDocument();
-            XmlDeclaration xmldecl = doc.CreateXmlDeclaration("1.0", null, null);
-            xmldecl.Encoding = "UTF-8";
             XmlElement sets = doc.CreateElement("Sets");
             doc.AppendChild(sets);
 
