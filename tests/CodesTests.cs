@@ -70,6 +70,7 @@ public class CodesTests : SceneTests
             var item = GroupItem(home, "请编辑");
             Assert.True(item.FindChild("Remove").gameObject.activeSelf);
             Type(item.FindChild("Name/NameEdit"), "我的组");
+            Assert.Equal("我的组", Text(item.FindChild("Name")));
             var group = Model("我的组");
             Assert.Equal("1", group.Edit);
             Assert.Equal(CodeMaker.CodeType.Custom, group.codeType);
@@ -102,6 +103,7 @@ public class CodesTests : SceneTests
             Type(added.FindChild("Name/NameEdit"), "B");
             Type(added.FindChild("Lable0/LableEdit"), "香蕉");
             Type(added.FindChild("Lable1/LableEdit"), "菠萝");
+            Assert.Equal(new[] { "B", "香蕉", "菠萝" }, new[] { "Name", "Lable0", "Lable1" }.Select(n => Text(added.FindChild(n))));
             var code = Model("测试").Find("B");
             Assert.Equal(new[] { "香蕉", "菠萝" }, code.LableList.Select(l => l.Name));
             // the list's count follows the codes added while the list is hidden
@@ -133,6 +135,7 @@ public class CodesTests : SceneTests
             Assert.Equal(2, labels.Length);
             Type(labels[1].FindChild("Lable/LableEdit"), "千里眼");
             Type(labels[1].FindChild("Desc/DescEdit"), "看得远");
+            Assert.Equal("千里眼 看得远", Text(labels[1].FindChild("Lable")) + " " + Text(labels[1].FindChild("Desc")));
             var code = Model("数字编码").Find("00");
             Assert.Equal("看得远", code.Find("千里眼").Desc);
             Click(labels[1].FindChild("Remove"));
@@ -206,6 +209,14 @@ public class CodesTests : SceneTests
             TrainSX(home, "测试", 8);
             Assert.Equal(1, Model("测试").LogSX.Count);
         }
+        // equal label times compare as equal: a group of 17 or more still sorts and trains
+        using (var scene = new Scene())
+        {
+            CustomSet(scene, Enumerable.Range(0, 20).Select(i => "C" + i + ":物" + i).ToArray());
+            var home = Open(scene);
+            TrainSX(home, "测试", 3);
+            Assert.Equal(1, Model("测试").LogSX.Count);
+        }
     }
 
     [Fact]
@@ -222,6 +233,7 @@ public class CodesTests : SceneTests
             Click(jy.FindChild("Home/Start"));
             Engine.Frame();
             var question = Shown(jy.FindChild("Question/handle"), "tmp(Clone)").Take(6).Select(t => Text(t.FindChild("Code/Text"))).ToArray();
+            Assert.Equal(6, question.Distinct().Count());
             Engine.Run(11f);   // memorising
             Click(jy.FindChild("Question/Menu/Button"));
             Engine.Frame();

@@ -71,12 +71,14 @@ public class UILable : MonoBehaviour
     private void OnEndEdit_Lable(string v)
     {
         this.lable.Name = v;
+        _lable.text = v;
         UICode.CodeGroupCodeItemUpdate();
     }
 
     private void OnEndEdit_Desc(string v)
     {
         this.lable.Desc = v;
+        desc.text = v;
         UICode.CodeGroupCodeItemUpdate();
     }
 

@@ -143,6 +143,7 @@ public class UICodeGroupCodeItem : MonoBehaviour
 				else
 				{
 					code.Name = v;
+					codeName.text = v;
 				}
 			}
 		}
@@ -161,6 +162,7 @@ public class UICodeGroupCodeItem : MonoBehaviour
 			{
 				list[0].Name = v;
 			}
+			Enter();
 		}
 		else
 		{
@@ -181,6 +183,7 @@ public class UICodeGroupCodeItem : MonoBehaviour
 			{
 				list[1].Name = v;
 			}
+			Enter();
 		}
 		else
 		{

@@ -107,6 +107,7 @@ public class UICodeGroupSetCodes : MonoBehaviour
 		void OnClick_NameEndEdit(string value)
 		{
 			codeGroup.Name = value;
+			groupName.text = value;
 		}
 		
 		void OnClick_Remove()

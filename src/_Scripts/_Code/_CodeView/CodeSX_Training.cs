@@ -99,7 +99,7 @@ public class CodeSXTraining : MonoBehaviour
 			}
 			else if(time1 == time2)
 			{
-				return -1;
+				return 0;
 			}
 			return 0;
 		});

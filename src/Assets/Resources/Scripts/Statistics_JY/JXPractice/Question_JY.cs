@@ -119,8 +119,7 @@ public class Question_JY : MonoBehaviour
         curQuestion = new string[count];
         for (int i = 0; i < count; i++)
         {
-            int cur = UnityEngine.Random.Range(0, count);
-            curQuestion[i] = allList[cur].code.Name;
+            curQuestion[i] = tmpArr[i].code.Name;
         }
 
         grid.PixPos = 0;
