@@ -175,6 +175,15 @@ public class CourseDrillTests : SceneTests
             Assert.Equal("成绩统计\n\n<color=green>正确：8</color>\n<color=green>耗时：00:02 </color>", Text(pp.FindChild("Performance/Result/Text")));
             var record = IntellModuleHome.GetCurModule().Get("PP.Mem");
             Assert.Equal(new[] { 8, 2, 1 }, new[] { record.right, record.atime, record.times });
+            Assert.Equal(0f, IntellModuleSets.Get("PP.Mem"));
+            // every place and thing right finishes the step
+            Escape();
+            pp = Enter(home, 1, "PositionMemory");
+            for (int d = 0; d < cfg.content.Length; d++)
+                for (int t = 0; t < cfg.maxOneCount; t++)
+                    Choose(pp.FindChild("Answer/ansHandle"), "ITem", "Name", cfg.content[d][t], true);
+            Click(pp.FindChild("Answer/Menu/OK"));
+            Assert.Equal(1f, IntellModuleSets.Get("PP.Mem"));
         }
     }
 

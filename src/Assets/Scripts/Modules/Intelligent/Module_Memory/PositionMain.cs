@@ -143,6 +143,10 @@ public class PositionPerformance : MonoBehaviour
             }
         }
         result.text = string.Format("成绩统计\n\n<color=green>正确：{0}</color>\n<color=green>耗时：{1} </color>",right, PositionMain.Self.ansTime);
+        if (right >= PositionMain.Self.cfg.maxOneCount * PositionMain.Self.difficulty)
+        {
+            IntellModuleSets.Set(PositionMain.Self.cfg.guid, 1);
+        }
 
         IMSetModule module = IntellModuleHome.GetCurModule();
 
