@@ -92,6 +92,15 @@ public class MemPalaceTests : SceneTests
             Assert.Equal("取消编辑", Text(mem.FindChild("myPalace/Menu/Edit/Toggle/EditLabel")));
             Assert.Equal(new[] { "我的家", "办公室", "请编辑1", "请编辑2" }, MemPalaceSets.palaceGroups.Keys.ToArray());
             Assert.True(MemPalaceSets.IsDirty);
+
+            Click(Palace(mem, "请编辑2"));                          // removed, then the list reopened: a palace added in its row shows
+            Click(Palace(mem, "请编辑2").FindChild("Remove"));
+            Click(mem.FindChild("myPalace/Head/Back"));
+            AppMain.SetMainPanelActive(false);
+            mem.gameObject.SetActive(true);
+            Engine.Frame();
+            Click(mem.FindChild("myPalace/Menu/Add/Add"));
+            Assert.NotNull(Palace(mem, "请编辑2"));
         }
     }
 
@@ -114,6 +123,11 @@ public class MemPalaceTests : SceneTests
         {
             var mem = Open(scene);
             Toggle(mem.FindChild("myPalace/Menu/Edit/Toggle"));
+            var office = Palace(mem, "办公室");                     // a name in use keeps the old name
+            Click(office);
+            Type(office.FindChild("Name/InputName"), "我的家");
+            Assert.Equal("办公室", Text(office.FindChild("Name")));
+            Assert.Equal(new[] { "我的家", "办公室" }, MemPalaceSets.palaceGroups.Keys.ToArray());
             var home = Palace(mem, "我的家");
             Click(home);
             Assert.True(home.FindChild("Remove").gameObject.activeSelf);
@@ -207,6 +221,10 @@ public class MemPalaceTests : SceneTests
             Assert.Equal(images[1].Name, MemPalaceSets.palaceGroups["我的家"].image);
             Assert.Equal(images[1].Name, mem.FindChild("myPalace/editPalace/Codesimg/Image").GetComponent<WebImage>().Name);
             Assert.True(MemPalaceSets.IsDirty);
+            Click(edit);                                            // closed without a choice, the picture stays
+            Click(lib.FindChild("Head/Close"));
+            Assert.Equal(images[1].Name, MemPalaceSets.palaceGroups["我的家"].image);
+            Assert.Equal(images[1].Name, mem.FindChild("myPalace/editPalace/Codesimg/Image").GetComponent<WebImage>().Name);
             Toggle(mem.FindChild("myPalace/editPalace/Menu/Edit/Toggle"));
             Assert.False(edit.gameObject.activeSelf);
         }

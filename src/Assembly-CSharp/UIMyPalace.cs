@@ -234,6 +234,11 @@ public class UIMyPalace : MonoBehaviour
 
 		private void On_EditEnd(string value)
 		{
+			if (!MemPalaceSets.CanUseName(value))
+			{
+				this.mInputName.text = this.group.name;
+				return;
+			}
 			MemPalaceSets.palaceGroups.Remove(this.group.name);
 			this.group.name = value;
 			MemPalaceSets.palaceGroups.Add(value, this.group);
@@ -269,6 +274,7 @@ public class UIMyPalace : MonoBehaviour
 		public void Enter(int idx, PalaceGroup group, UIMyPalace parentPalace)
 		{
 			this.Index = idx;
+			base.gameObject.SetActive(true);
 			this.group = group;
 			this.parentPalace = parentPalace;
 			this.mInputName.text = group.name;

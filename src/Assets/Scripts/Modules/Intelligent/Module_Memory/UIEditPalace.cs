@@ -98,9 +98,11 @@ public class UIEditPalace : MonoBehaviour
 
     private void OnImageSelect (string name)
     {
-        imgPalace.NewImage = name;
-        group.image = name;
-        MemPalaceSets.IsDirty = true;
+        if (name != null) {
+            imgPalace.NewImage = name;
+            group.image = name;
+            MemPalaceSets.IsDirty = true;
+        }
         UICodeLibary.Self.Leave();
     }
 
