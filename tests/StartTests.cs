@@ -135,6 +135,15 @@ public class StartTests : IClassFixture<CloudFixture>, IDisposable
         Escape();
         Assert.True(Active(scene, "main(Clone)/MainPanel"));
         Assert.False(Active(scene, "main(Clone)/CodeHome"));
+        // 记忆入口 shows its page; its close brings back the main panel
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(cloud.Data, "www")).FullName, "index.html"), "<html>记忆入口</html>");
+        Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", cloud.Hosts(true) + ",lightapp.baidu.com=127.0.0.1:" + cloud.Port);
+        Click(scene, "main(Clone)/MainPanel/Icons/MemoryEntry");
+        var web = Node(scene, "main(Clone)/MemoryEntry/Html").GetComponent<UniWebView>();
+        Until(() => web.shown, "light app page");
+        Assert.Equal("<html>记忆入口</html>", web.content);
+        Click(scene, "main(Clone)/MemoryEntry/Head/Close");
+        Assert.True(Active(scene, "main(Clone)/MainPanel"));
     }
 
     [Fact]

@@ -494,6 +494,7 @@ public class UIMemoryEntry : MonoBehaviour
     void Awake() {
         uiHead = transform.Find("Head").gameObject.AddComponent<UIHead>();
         uiHead.OnClose = () => {
+            AppMain.SetMainPanelActive(true);
             gameObject.SetActive(false);
             OnDisable();
         };

@@ -10,6 +10,8 @@
 //   GET  .../image/getFileinfo.php?lhash=H  {"state":1} absent, {"state":2,"path":"File/xx/H.bin"} present
 //   POST .../image/upload.php?lhash=H&length=N      body stored as DIR/image/H, answers {"state":1,"path":...}
 //   GET  .../image/File/xx/H.bin            DIR/image/H (404 if missing)
+//   GET  any other path                     DIR/www/<path>, '/' is index.html (404 if missing): the outside
+//                                           web sites that the web views open (forum, light app, community page)
 using System;
 using System.IO;
 using System.Net;
@@ -158,6 +160,16 @@ public static class Program
                 return null;
             res.ContentType = "application/octet-stream";
             return File.ReadAllBytes(file);
+        }
+        if (req.Method == "GET")
+        {
+            string page = Path.Combine(dataDir, "www", path.TrimStart('/'));
+            if (path.EndsWith("/"))
+                page = Path.Combine(page, "index.html");
+            if (!File.Exists(page))
+                return null;
+            res.ContentType = "text/html; charset=utf-8";
+            return File.ReadAllBytes(page);
         }
         return null;
     }
