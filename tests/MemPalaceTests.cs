@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -93,14 +94,22 @@ public class MemPalaceTests : SceneTests
             Assert.Equal(new[] { "我的家", "办公室", "请编辑1", "请编辑2" }, MemPalaceSets.palaceGroups.Keys.ToArray());
             Assert.True(MemPalaceSets.IsDirty);
 
-            Click(Palace(mem, "请编辑2"));                          // removed, then the list reopened: a palace added in its row shows
-            Click(Palace(mem, "请编辑2").FindChild("Remove"));
+            Click(Palace(mem, "请编辑1"));                          // removed, then one added in the same visit: the removed one stays away
+            Click(Palace(mem, "请编辑1").FindChild("Remove"));
+            Click(mem.FindChild("myPalace/Menu/Add/Add"));
+            var shown = mem.FindChild("myPalace/Home/Handle").Cast<Transform>()
+                .Where(t => t.gameObject.activeSelf && t.name != "[Head]").Select(t => Text(t.FindChild("Name"))).Where(n => n != "");
+            Assert.Equal(new[] { "办公室", "我的家", "请编辑2", "请编辑3" }, shown.OrderBy(n => n, StringComparer.Ordinal).ToArray());
+            Assert.Equal(shown.OrderBy(n => n, StringComparer.Ordinal), MemPalaceSets.palaceGroups.Keys.OrderBy(n => n, StringComparer.Ordinal));
+
+            Click(Palace(mem, "请编辑3"));                          // removed, then the list reopened: a palace added in its row shows
+            Click(Palace(mem, "请编辑3").FindChild("Remove"));
             Click(mem.FindChild("myPalace/Head/Back"));
             AppMain.SetMainPanelActive(false);
             mem.gameObject.SetActive(true);
             Engine.Frame();
             Click(mem.FindChild("myPalace/Menu/Add/Add"));
-            Assert.NotNull(Palace(mem, "请编辑2"));
+            Assert.NotNull(Palace(mem, "请编辑3"));
         }
     }
 

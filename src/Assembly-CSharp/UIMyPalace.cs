@@ -230,6 +230,7 @@ public class UIMyPalace : MonoBehaviour
 		{
 			base.gameObject.SetActive(false);
 			MemPalaceSets.Remove(this.mName.text);
+			this.parentPalace.listPalaceGroups.Remove(this.group);
 		}
 
 		private void On_EditEnd(string value)
