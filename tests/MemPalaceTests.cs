@@ -99,8 +99,9 @@ public class MemPalaceTests : SceneTests
             Click(mem.FindChild("myPalace/Menu/Add/Add"));
             var shown = mem.FindChild("myPalace/Home/Handle").Cast<Transform>()
                 .Where(t => t.gameObject.activeSelf && t.name != "[Head]").Select(t => Text(t.FindChild("Name"))).Where(n => n != "");
-            Assert.Equal(new[] { "办公室", "我的家", "请编辑2", "请编辑3" }, shown.OrderBy(n => n, StringComparer.Ordinal).ToArray());
-            Assert.Equal(shown.OrderBy(n => n, StringComparer.Ordinal), MemPalaceSets.palaceGroups.Keys.OrderBy(n => n, StringComparer.Ordinal));
+            var kept = new[] { "办公室", "我的家", "请编辑2", "请编辑3" };
+            Assert.Equal(kept, shown.OrderBy(n => n, StringComparer.Ordinal));
+            Assert.Equal(kept, MemPalaceSets.palaceGroups.Keys.OrderBy(n => n, StringComparer.Ordinal));
 
             Click(Palace(mem, "请编辑3"));                          // removed, then the list reopened: a palace added in its row shows
             Click(Palace(mem, "请编辑3").FindChild("Remove"));

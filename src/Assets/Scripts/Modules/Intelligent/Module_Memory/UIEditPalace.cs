@@ -98,7 +98,8 @@ public class UIEditPalace : MonoBehaviour
 
     private void OnImageSelect (string name)
     {
-        if (name != null) {
+        if (name != null)
+        {
             imgPalace.NewImage = name;
             group.image = name;
             MemPalaceSets.IsDirty = true;
