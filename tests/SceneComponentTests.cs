@@ -177,16 +177,19 @@ public class SceneComponentTests
         Directory.CreateDirectory(Path.Combine(scene.DataPath, "PRILAFEN/Resources"));   // below RootResourceDir, as on the phone
         File.WriteAllText(Path.Combine(scene.DataPath, "PRILAFEN/Resources/ImageSet.xml"), "<Resources><Resource name=\"Texture2D\" url=\"file://"
             + server + "\" dir=\"tex\"><File name=\"logo\" path=\"logo.png\" md5=\"0\"/><File name=\"a\" path=\"a.png\" "
-            + "md5=\"900150983CD24FB0D6963F7D28E17F72\"/><File name=\"b\" path=\"a.png\" md5=\"0\"/></Resource></Resources>");
+            + "md5=\"900150983CD24FB0D6963F7D28E17F72\"/><File name=\"b\" path=\"a.png\" md5=\"0\"/><File name=\"d\" path=\"gone.png\" md5=\"0\"/></Resource></Resources>");
         var res = scene.Canvas.AddComponent<ResourceManager>().GetResource("Texture2D");
         var tm = scene.Canvas.AddComponent<Texture2DManager>();
+        tm.error = new Texture2D(2, 2);   // the error texture set in the inspector
         var image = Node(scene, "Logo").gameObject;
         image.AddComponent<ImageLoad>().spriteName = "logo";
+        Node(scene, "Gone").gameObject.AddComponent<ImageLoad>().spriteName = "d";   // not on the server: the error texture
         Engine.Frame();
         Assert.Same(tm.wait, image.GetComponent<Image>().sprite.texture);
         Engine.Frame();
         Assert.Equal(new Vector2(64f, 32f), image.GetComponent<Image>().sprite.rect.size);
         Assert.Equal(new Vector2(64f, 32f), ((RectTransform)image.transform).sizeDelta);
+        Assert.Same(tm.error, Node(scene, "Gone").GetComponent<Image>().sprite.texture);
         Assert.Equal(ResourceManager.Resource.FileState.Local, res.CheckFileState("a"));
         Assert.Equal(ResourceManager.Resource.FileState.Server, res.CheckFileState("b"));
         Assert.Equal(ResourceManager.Resource.FileState.Invalid, res.CheckFileState("c"));

@@ -344,8 +344,8 @@ public class Texture2DManager : MonoBehaviour
             yield return null;
         }
 
-        bool local = true;
-        string full_url = resource.url + "/" + finfo.path;
+        bool local = finfo.fileState == ResourceManager.Resource.FileState.Local;
+        string full_url = local ? "file:///" + ResourceManager.RootResourceDir () + "/" + finfo.path : resource.url + "/" + finfo.path;
         WWW www = new WWW (full_url);
         yield return www;
 
@@ -357,7 +357,9 @@ public class Texture2DManager : MonoBehaviour
             tex2d.tex = www.texture;
         } else {
             finfo.fileState = ResourceManager.Resource.FileState.Error;
+            tex2d.tex = error;
         }
+        www.Dispose ();
     }
 
     public Texture2D Load(string name, CacheTexture2D.OnCompletedDelegate onCompleted) {
@@ -404,8 +406,10 @@ public class Texture2DManager : MonoBehaviour
     }
 
     void Start () {
-        error = Texture2D.whiteTexture;
-        wait = Texture2D.whiteTexture;
+        if (error == null)
+            error = Texture2D.whiteTexture;
+        if (wait == null)
+            wait = Texture2D.whiteTexture;
     }
 
     void Update () {

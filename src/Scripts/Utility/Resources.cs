@@ -70,10 +70,13 @@ class WebResources : MonoBehaviour
             if (www.error != null)
             {
                 DebugEx.Log(www.error);
+                www.Dispose();
             }
             else
             {
-                return www.bytes;
+                byte[] bytes = www.bytes;
+                www.Dispose();
+                return bytes;
             }
         }
         return null;
@@ -95,10 +98,13 @@ class WebResources : MonoBehaviour
             if (www.error != null)
             {
                 DebugEx.Log(www.error);
+                www.Dispose();
             }
             else
             {
-                return www.text;
+                string text = www.text;
+                www.Dispose();
+                return text;
             }
         }
         return null;

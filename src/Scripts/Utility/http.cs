@@ -96,8 +96,14 @@ namespace PRIBETRO.DraviRia
                     onUp(hash, null, new Exception(www.error));
                     return true;
                 }
-                var json = MyJson.Parse(www.text);
+                MyJson.IJsonNode json = null;
+                try { json = MyJson.Parse(www.text); } catch (Exception) { }
                 var jList = json as MyJson.JsonNode_Object;
+                if (jList == null)
+                {//回复不是json对象
+                    onUp(hash, null, new Exception("err:" + www.text));
+                    return true;
+                }
                 int state = jList["state"].AsInt();
                 if (state == 1)
                 {
@@ -167,8 +173,14 @@ namespace PRIBETRO.DraviRia
                         onUp(hash, null, new Exception(www.error));
                         return true;
                     }
-                    var json = MyJson.Parse(www.text);
+                    MyJson.IJsonNode json = null;
+                    try { json = MyJson.Parse(www.text); } catch (Exception) { }
                     var jList = json as MyJson.JsonNode_Object;
+                    if (jList == null)
+                    {//回复不是json对象
+                        onUp(hash, null, new Exception("err:" + www.text));
+                        return true;
+                    }
                     int state = jList["state"].AsInt();
                     Debug.Log("done suc:" + jList);
                     if (state == 1)
@@ -201,8 +213,14 @@ namespace PRIBETRO.DraviRia
                         onUp(hash, null, new Exception(www.error));
                         return true;
                     }
-                    var json = MyJson.Parse(www.text);
+                    MyJson.IJsonNode json = null;
+                    try { json = MyJson.Parse(www.text); } catch (Exception) { }
                     var jList = json as MyJson.JsonNode_Object;
+                    if (jList == null)
+                    {//回复不是json对象
+                        onUp(hash, null, new Exception("err:" + www.text));
+                        return true;
+                    }
                     int state = jList["state"].AsInt();
                     if (state == 1)
                     {
@@ -300,7 +318,7 @@ namespace PRIBETRO.DraviRia
 
         public void Begin()
         {
-            string _url = url + "login.php?username=" + user + "&password=" + pass;
+            string _url = url + "login.php?username=" + Uri.EscapeDataString(user) + "&password=" + Uri.EscapeDataString(pass);
             this.www = new WWW(_url);
         }
 
@@ -313,15 +331,21 @@ namespace PRIBETRO.DraviRia
                     if (retrycount > 0)
                     {
                         retrycount--;
-                        string _url = url + "login.php?username=" + user + "&password=" + pass;
+                        string _url = url + "login.php?username=" + Uri.EscapeDataString(user) + "&password=" + Uri.EscapeDataString(pass);
                         this.www = new WWW(_url);
                         return false;
                     }
                     onLoginResult(user, false, new Exception(www.error));
                     return true;
                 }
-                var json = MyJson.Parse(www.text);
+                MyJson.IJsonNode json = null;
+                try { json = MyJson.Parse(www.text); } catch (Exception) { }
                 var jObject = json as MyJson.JsonNode_Object;
+                if (jObject == null)
+                {//回复不是json对象
+                    onLoginResult(user, false, new Exception("err:" + www.text));
+                    return true;
+                }
                 int state = jObject["state"].AsInt();
                 if (state == 1 || state == 2)
                 {
@@ -359,7 +383,7 @@ namespace PRIBETRO.DraviRia
 
         public void Begin()
         {
-            string _url = url + "updatejson.php?username=" + user + "&password=" + pass + "&tag=" + hash;
+            string _url = url + "updatejson.php?username=" + Uri.EscapeDataString(user) + "&password=" + Uri.EscapeDataString(pass) + "&tag=" + hash;
             this.www = new WWW(_url);
         }
 
@@ -372,15 +396,21 @@ namespace PRIBETRO.DraviRia
                     if (retrycount > 0)
                     {
                         retrycount--;
-                        string _url = url + "updatejson.php?username=" + user + "&password=" + pass + "&tag=" + hash;
+                        string _url = url + "updatejson.php?username=" + Uri.EscapeDataString(user) + "&password=" + Uri.EscapeDataString(pass) + "&tag=" + hash;
                         this.www = new WWW(_url);
                         return false;
                     }
                     onTagResult(user, new Exception(www.error));
                     return true;
                 }
-                var json = MyJson.Parse(www.text);
+                MyJson.IJsonNode json = null;
+                try { json = MyJson.Parse(www.text); } catch (Exception) { }
                 var jObject = json as MyJson.JsonNode_Object;
+                if (jObject == null)
+                {//回复不是json对象
+                    onTagResult(user, new Exception("err:" + www.text));
+                    return true;
+                }
                 int state = jObject["state"].AsInt();
                 if (state == 1 || state == 2)
                 {
@@ -414,7 +444,7 @@ namespace PRIBETRO.DraviRia
 
         public void Begin()
         {
-            string _url = url + "userinfo.php?username=" + user;
+            string _url = url + "userinfo.php?username=" + Uri.EscapeDataString(user);
             this.www = new WWW(_url);
         }
 
@@ -427,15 +457,21 @@ namespace PRIBETRO.DraviRia
                     if (retrycount > 0)
                     {
                         retrycount--;
-                        string _url = url + "userinfo.php?username=" + user;
+                        string _url = url + "userinfo.php?username=" + Uri.EscapeDataString(user);
                         this.www = new WWW(_url);
                         return false;
                     }
                     onListResult(user, null, new Exception(www.error));
                     return true;
                 }
-                var json = MyJson.Parse(www.text);
+                MyJson.IJsonNode json = null;
+                try { json = MyJson.Parse(www.text); } catch (Exception) { }
                 var jObject = json as MyJson.JsonNode_Object;
+                if (jObject == null)
+                {//回复不是json对象
+                    onListResult(user, null, new Exception("err:" + www.text));
+                    return true;
+                }
                 int state = jObject["state"].AsInt();
                 if (state == -2)
                 {
@@ -620,7 +656,7 @@ namespace PRIBETRO.DraviRia
         {
             if (err != null)
             {
-                inLoadTask[hash](hash, 0, err);
+                inLoadTask[hash](hash, -1, err);
             }
             else
             {
@@ -648,7 +684,7 @@ namespace PRIBETRO.DraviRia
             {
                 return hash;
             }
-            if (uploadList.Contains(hash))
+            if (uploadList.Contains(hash) || inUploadList.Contains(hash))
             {
                 return hash;
             }
@@ -715,8 +751,8 @@ namespace PRIBETRO.DraviRia
             if (err != null)
             {
                 uploadList.Add(hash);
-                hashtoUrl[hash] = new RemoteInfo{ url = filename, exist = filename != null };
             }
+            hashtoUrl[hash] = new RemoteInfo{ url = filename, exist = filename != null };
 
             inUploadList.Remove(hash);
         }

@@ -206,7 +206,8 @@ public class VersionUpdate : MonoBehaviour
 					for(int i = 0;i<_havefiles.Length;i++)
 					{
 						string filename = _havefiles[i];
-						if(filename.Contains(".BYTES")||filename.Contains(".bytes"))
+						//只取不带目录的文件名,保存在数据目录之内
+						if((filename.Contains(".BYTES")||filename.Contains(".bytes")) && filename == Path.GetFileName(filename))
 						{
 						
 							string pathName = Application.persistentDataPath+"/"+filename;

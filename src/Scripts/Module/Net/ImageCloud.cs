@@ -159,7 +159,8 @@ public class ImageCloud : MonoBehaviour
     {
         WWW www = new WWW("file:///" + reslib_local.Instance.PrepareFile(fhash));
         yield return www;
-        OnResult(fhash, www.texture, null);
+        OnResult(fhash, www.error == null ? www.texture : null, www.error == null ? null : new Exception(www.error));
+        www.Dispose();
     }
 
     public static ImageCloud Self
