@@ -118,6 +118,8 @@ public class CourseMapTests : SceneTests
                     Click(html.FindChild("Head/Close"));
                     Assert.False(html.gameObject.activeSelf);
                     Assert.True(home.FindChild("Home/Handle").gameObject.activeSelf);
+                    Click(home.FindChild("Home/Handle/[Head]/Menu/Button2"));
+                    Assert.True(html.gameObject.activeSelf);
                 }
             }
         }
@@ -199,6 +201,17 @@ public class CourseMapTests : SceneTests
             Engine.Frame();
             Assert.Equal(Current, NameColor(home, 0, 2));
         }
+        // a step of six codes, one for each answer: four quick answers bring the mean below 5 s
+        using (var scene = new Scene())
+        {
+            var home = Open(scene, "IM.NumbersMemory", "NM.Video");
+            ((IMCfgKnowCodes)IntellModuleConfig.GetCfg("NM.Know")).codes = new[] { "0", "1", "2", "3", "4", "5" };
+            Click(Step(home, 0, 1));
+            var know = Module(home, "KnowCodes");
+            var answers = Enumerable.Range(1, 6).Select(i => know.FindChild("Bottom/" + i + "/btn").GetComponent<IMKnowCodes.IMKnowCodesAnswer>()).ToArray();
+            for (int i = 0; i < 4; i++) { Engine.Run(0.2f); Assert.Single(answers, a => a.result); Click(answers.First(a => a.result).transform); }
+            Assert.True(know.FindChild("Passed").gameObject.activeSelf);
+        }
     }
 
     [Fact]
@@ -209,25 +222,29 @@ public class CourseMapTests : SceneTests
             var home = Open(scene, "IM.NumbersMemory", "NM.Video", "NM.Know", "NM.Exam");
             scene.Canvas.AddComponent<CodeAutoSave>();
             var nm = Module(home, "NumbersMemory");
-            string Try(int wrong)
+            string Try(int wrong, float seconds)
             {
                 Click(Step(home, 1, 0));
                 Engine.Frame();
                 Assert.True(nm.FindChild("Memory").gameObject.activeSelf);
                 var numbers = IMNMMain.Self.memContent[0];
+                Engine.Run(seconds);
                 Click(nm.FindChild("Memory/Menu/OK"));
                 Engine.Frame();
                 for (int i = 0; i < 10; i++) Click(nm.FindChild("Answer/Selections/" + (numbers[i] + (i < wrong ? 1 : 0)) % 10));
+                Engine.Run(seconds);
                 Click(nm.FindChild("Answer/Menu/OK"));
                 return Text(nm.FindChild("Performance/Result/Text"));
             }
-            Assert.Contains("正确率：<color=green>70.00%</color>", Try(3));
+            Assert.Contains("正确率：<color=green>70.00%</color>", Try(3, 1.5f));
             Assert.Equal(0f, IntellModuleSets.Get("NM.Mem"));
             Click(nm.FindChild("Head/Close"));
             Assert.Equal("75%", Progress(home));
 
-            var result = Try(0);
+            var result = Try(0, 3.5f);
             Assert.Contains("记忆数量：10", result);
+            Assert.Contains("记忆时间：<color=green>00:03</color> <color=green> -00:02</color>", result);
+            Assert.Contains("回答时间：<color=green>00:03</color> <color=red> -00:02</color>", result);
             Assert.Contains("正确率：<color=green>100.00%</color><color=green> 30.00%</color>", result);
             Assert.Equal(1f, IntellModuleSets.Get("NM.Mem"));
             Input.PressKey(KeyCode.Escape);
@@ -258,6 +275,7 @@ public class CourseMapTests : SceneTests
             Assert.True(AppMain.mainPanel.activeSelf);
 
             AppMain.curModuleName = "IM.PokerMemory";
+            IntellModuleConfig.GetMap("IM.PokerMemory").loads = new[] { "NoSuchConfig" };
             home.gameObject.SetActive(true);
             Engine.Frame();
             Assert.Equal("扑克记忆", Text(home.FindChild("Home/Handle/[Head]/Name")));

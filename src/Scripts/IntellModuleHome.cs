@@ -370,11 +370,10 @@ public class IntellModuleHome : MonoBehaviour
     }
     public void EnterCommunity()
     {
-        if (curMap == null || curMenu == "Community")
+        if (curMap == null)
         {
             return;
         }
-        curMenu = "Community";
         var line = xmlSets.IntellModuleConfig.GetLine(curMap.community[0]);
         if (line != null)
         {
@@ -470,6 +469,7 @@ public class IntellModuleHome : MonoBehaviour
             if (idx == 0)
             {
                 var freLine = xmlSets.IntellModuleConfig.GetLine(IntellModuleHome.Self.curMap.ids[lineIdx - 1]);
+                if (freLine == null || freLine.listConfigs.Count == 0) return true;
                 var freItem = freLine.listConfigs[freLine.listConfigs.Count - 1];
                 return freItem.IsFinish();
             }

@@ -270,6 +270,7 @@ public class UIPMAnswerContent : MonoBehaviour {
 			Items [0].bg.color = Color.green;
 			Items [(oldMarkedItem - 1) % Items.Count].bg.color = Color.white;
 		}
+		oldMarkedItem = 1;
 
 		startTime = Time.time;
 	}

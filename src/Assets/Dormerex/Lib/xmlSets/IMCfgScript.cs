@@ -376,6 +376,7 @@ public class IntellModuleConfig
 
     public static void CalculateFinishs(){
         foreach(IMCfgLine line in dicIMLines.Values){
+            line.finish = true;
             foreach(IMCfgBase info in line.listConfigs){
                 if(!info.IsFinish()){
                     line.finish = false; 
@@ -386,11 +387,12 @@ public class IntellModuleConfig
     }
 
     public static void Load(string xmlName){
-        string configString = WebResources.Load<TextAsset>(xmlName).text;
-        if(configString == null){
+        TextAsset configAsset = WebResources.Load<TextAsset>(xmlName);
+        if(configAsset == null){
             Debug.LogError("未找到配置表:" + xmlName);
             return;
         }
+        string configString = configAsset.text;
         XmlDocument xmlDoc = new XmlDocument();
         xmlDoc.XmlResolver = null;
         xmlDoc.LoadXml(configString);

@@ -143,10 +143,13 @@ public class IMKnowCodes : IMMonoBase
         maybe.RemoveAt(question);
         for (int i = 0; i < answers.Length; i++)
         {
-            int index = UnityEngine.Random.Range(0, maybe.Count);
-            int target = maybe[index];
-            maybe.RemoveAt(index);
-            if (i == correct) { target = question; }
+            int target = question;
+            if (i != correct)
+            {
+                int index = UnityEngine.Random.Range(0, maybe.Count);
+                target = maybe[index];
+                maybe.RemoveAt(index);
+            }
 
             answers[i].result = i == correct;
             answers[i].answer = question;
@@ -263,7 +266,7 @@ public class IMKnowCodes : IMMonoBase
             float time2 = obj2.Lable.Time;
             if (time1 > time2) { return -1; }
             else if (time1 < time2) { return 1; }
-            else if (time1 == time2) { return -1; }
+            else if (time1 == time2) { return 0; }
 
             return 0;
         });

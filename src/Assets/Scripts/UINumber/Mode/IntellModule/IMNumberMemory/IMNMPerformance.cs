@@ -99,7 +99,7 @@ public class IMNMPerformance : MonoBehaviour
             string strMemTip = string.Empty;
             if (t_item.mtime != 0)
             {
-                int temp = System.Math.Abs(System.Convert.ToInt32(t_item.mtime) - GUFunc.TimeToSecond(memTime));
+                int temp = System.Convert.ToInt32(t_item.mtime) - GUFunc.TimeToSecond(memTime);
                 if (temp < 0)
                 {
                     strMemTip = '-' + GUFunc.SecondToTime(-temp);
@@ -115,7 +115,7 @@ public class IMNMPerformance : MonoBehaviour
             string strAnsTip = string.Empty;
             if (t_item.atime != 0)
             {
-                int temp = System.Math.Abs(System.Convert.ToInt32(t_item.atime) - GUFunc.TimeToSecond(ansTime));
+                int temp = System.Convert.ToInt32(t_item.atime) - GUFunc.TimeToSecond(ansTime);
                 if (temp < 0)
                 {
                     strAnsTip = '-' + GUFunc.SecondToTime(-temp);

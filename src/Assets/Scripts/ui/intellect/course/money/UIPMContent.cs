@@ -515,7 +515,7 @@ pokerNumber, memTime, mTime, AnsTime, aTime, per, addtion);
 			}
 			else
 			{
-				t = string.Format("<color={0}>{1}\n{2}</color>", GUConfig.sdicKindColour[kind], mynumber, mykind);
+				t = string.Format("<color={0}>{1}\n{2}</color>", GUConfig.sdicKindColour[mykind], mynumber, mykind);
 				my_top.text = t;
 				my_bottom.text = t;
 			}
