@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using System.IO;
 using System.Text;
+using System.Globalization;
 
 namespace Codes{
     public class CodeHelper {
@@ -67,7 +68,7 @@ namespace Codes{
                     Lable lbl = code.Create(_name, guid);                    
                     lbl.Image = lblNode.Attributes["image"].Value;
                     lbl.Desc = lblNode.Attributes["desc"].Value;
-                    lbl.Time = (float)System.Convert.ToDouble(lblNode.Attributes["time"].Value);
+                    lbl.Time = (float)System.Convert.ToDouble(lblNode.Attributes["time"].Value, CultureInfo.InvariantCulture);
                 }
             }
         }
@@ -80,7 +81,7 @@ namespace Codes{
                     var item = nodeList[j];
                     string name = item.Attributes["name"].Value;
                     string to = item.Attributes["to"].Value;
-                    float time = System.Convert.ToSingle(item.Attributes["time"].Value);
+                    float time = System.Convert.ToSingle(item.Attributes["time"].Value, CultureInfo.InvariantCulture);
 
                     group.LinkerSX.Add(name, to, time);
                 }
@@ -94,7 +95,7 @@ namespace Codes{
                     var item = nodeList[j];
                     string name = item.Attributes["name"].Value;
                     string to = item.Attributes["to"].Value;
-                    float time = System.Convert.ToSingle(item.Attributes["time"].Value);
+                    float time = System.Convert.ToSingle(item.Attributes["time"].Value, CultureInfo.InvariantCulture);
 
                     group.LinkerLJ.Add(name, to, time);
                 }
@@ -108,8 +109,8 @@ namespace Codes{
                 XmlNodeList nodeList = logsNodesSX[i].SelectNodes("Item");
                 for (int j = 0; j < nodeList.Count; j++) {
                     var item = nodeList[j];
-                    float usetime = System.Convert.ToSingle(item.Attributes["usetime"].Value);
-                    float score = System.Convert.ToSingle(item.Attributes["score"].Value);
+                    float usetime = System.Convert.ToSingle(item.Attributes["usetime"].Value, CultureInfo.InvariantCulture);
+                    float score = System.Convert.ToSingle(item.Attributes["score"].Value, CultureInfo.InvariantCulture);
                     int lastday = System.Convert.ToInt32(item.Attributes["lastday"].Value);
 
                     group.LogSX.Add(usetime, score, lastday);
@@ -121,8 +122,8 @@ namespace Codes{
                 XmlNodeList nodeList = logsNodesLJ[i].SelectNodes("Item");
                 for (int j = 0; j < nodeList.Count; j++) {
                     var item = nodeList[j];
-                    float usetime = System.Convert.ToSingle(item.Attributes["usetime"].Value);
-                    float score = System.Convert.ToSingle(item.Attributes["score"].Value);
+                    float usetime = System.Convert.ToSingle(item.Attributes["usetime"].Value, CultureInfo.InvariantCulture);
+                    float score = System.Convert.ToSingle(item.Attributes["score"].Value, CultureInfo.InvariantCulture);
                     int lastday = System.Convert.ToInt32(item.Attributes["lastday"].Value);
 
                     group.LogLJ.Add(usetime, score, lastday);
@@ -167,6 +168,7 @@ namespace Codes{
             XmlDocument doc = new XmlDocument();
             XmlDeclaration xmldecl = doc.CreateXmlDeclaration("1.0", null, null);
             xmldecl.Encoding = "UTF-8";
+            doc.AppendChild(xmldecl);
             XmlElement xmlRoot = doc.CreateElement("Sets");
             doc.AppendChild(xmlRoot);
 
@@ -210,7 +212,7 @@ namespace Codes{
                     xmlLbl.SetAttribute("name", lbl.Name);
                     xmlLbl.SetAttribute("image", lbl.Image);
                     xmlLbl.SetAttribute("desc", lbl.Desc);
-                    xmlLbl.SetAttribute("time", lbl.Time.ToString());
+                    xmlLbl.SetAttribute("time", lbl.Time.ToString(CultureInfo.InvariantCulture));
                 }
             }
             
@@ -222,7 +224,7 @@ namespace Codes{
                 xmlLinkSX.AppendChild(xmlItem);
                 xmlItem.SetAttribute("name", item.name);
                 xmlItem.SetAttribute("to", item.to);
-                xmlItem.SetAttribute("time", item.time.ToString());
+                xmlItem.SetAttribute("time", item.time.ToString(CultureInfo.InvariantCulture));
             }
 
             XmlElement xmlLinkLJ = xmlDoc.CreateElement("LinkLJ");
@@ -232,15 +234,15 @@ namespace Codes{
                 xmlLinkLJ.AppendChild(xmlItem);
                 xmlItem.SetAttribute("name", item.name);
                 xmlItem.SetAttribute("to", item.to);
-                xmlItem.SetAttribute("time", item.time.ToString());
+                xmlItem.SetAttribute("time", item.time.ToString(CultureInfo.InvariantCulture));
             }
             XmlElement xmlLogsSX = xmlDoc.CreateElement("LogSX");
             xmlCodeGroup.AppendChild(xmlLogsSX);
             foreach (var item in group.LogSX.listItems) {
                 XmlElement xmlItem = xmlDoc.CreateElement("Item");
                 xmlLogsSX.AppendChild(xmlItem);
-                xmlItem.SetAttribute("usetime", item.usetime.ToString());
-                xmlItem.SetAttribute("score", item.score.ToString());
+                xmlItem.SetAttribute("usetime", item.usetime.ToString(CultureInfo.InvariantCulture));
+                xmlItem.SetAttribute("score", item.score.ToString(CultureInfo.InvariantCulture));
                 xmlItem.SetAttribute("lastday", item.lastday.ToString());
             }
 
@@ -249,8 +251,8 @@ namespace Codes{
             foreach (var item in group.LogLJ.listItems) {
                 XmlElement xmlItem = xmlDoc.CreateElement("Item");
                 xmlLogsLJ.AppendChild(xmlItem);
-                xmlItem.SetAttribute("usetime", item.usetime.ToString());
-                xmlItem.SetAttribute("score", item.score.ToString());
+                xmlItem.SetAttribute("usetime", item.usetime.ToString(CultureInfo.InvariantCulture));
+                xmlItem.SetAttribute("score", item.score.ToString(CultureInfo.InvariantCulture));
                 xmlItem.SetAttribute("lastday", item.lastday.ToString());
             }
             

@@ -27,7 +27,7 @@ namespace Codes{
             set {
                 if (group != value) {
                     group = value;
-                    CommonSet.Self.SetCodes(guid, "code_group", value);
+                    CommonSet.Self.SetCodes(guid, "group", value);
                 }
             }
         }

@@ -13,7 +13,9 @@ namespace Codes{
 
         public Lable Alloc() {
             if (removes.Count > 0) {
-                return (Lable)removes.Dequeue();
+                Lable l = (Lable)removes.Dequeue();
+                l.Valid = true;
+                return l;
             }
             return new Lable(CreateGuid());
         }

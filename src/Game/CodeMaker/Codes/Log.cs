@@ -23,7 +23,7 @@ namespace Codes{
                 int h = (int)usetime / 3600;
                 int m = ((int)(usetime % 3600) / 60);
 
-                return string.Format("{0:D2}:{1:D2}", h, (m == 0 ? 1 : m));
+                return string.Format("{0:D2}:{1:D2}", h, (h == 0 && m == 0 ? 1 : m));
             }
         }
         public static int maxItems = 10;
