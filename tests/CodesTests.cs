@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -101,11 +102,17 @@ public class CodesTests : SceneTests
             var added = grid.FindChild("1");
             Assert.True(added.FindChild("Remove").gameObject.activeSelf);
             Type(added.FindChild("Name/NameEdit"), "B");
+            Type(added.FindChild("Lable1/LableEdit"), "");   // left empty: no empty label
+            Assert.Single(Model("测试").Find("B").LableList);
             Type(added.FindChild("Lable0/LableEdit"), "香蕉");
             Type(added.FindChild("Lable1/LableEdit"), "菠萝");
             Assert.Equal(new[] { "B", "香蕉", "菠萝" }, new[] { "Name", "Lable0", "Lable1" }.Select(n => Text(added.FindChild(n))));
             var code = Model("测试").Find("B");
             Assert.Equal(new[] { "香蕉", "菠萝" }, code.LableList.Select(l => l.Name));
+            // leaving a label field unchanged is no duplicate: the field keeps its label
+            Type(added.FindChild("Lable0/LableEdit"), "香蕉");
+            Type(added.FindChild("Lable1/LableEdit"), "菠萝");
+            Assert.Equal(new[] { "香蕉", "菠萝" }, new[] { "Lable0", "Lable1" }.Select(n => added.FindChild(n + "/LableEdit").GetComponent<InputField>().text));
             // the list's count follows the codes added while the list is hidden
             Click(home.FindChild(Group + "/Head/Close"));
             Assert.Equal("数量：2", Text(GroupItem(home, "测试").FindChild("Number")));
@@ -186,6 +193,17 @@ public class CodesTests : SceneTests
             Engine.Frame();
             var item = Shown(sx.FindChild("Home/Codes/Codes"), "tmp(Clone)").First();
             Assert.Equal(group.LinkerSX.listItems[0].name, Text(item.FindChild("Name")));
+
+            // quitting at time over and training again at once: the new round keeps its own time
+            void Start() { Click(sx.FindChild("Home/Start")); Click(sx.FindChild("Setting/TimeSetting/30")); Click(sx.FindChild("Setting/CodeSetting/CodeMaker/OK")); }
+            Start();
+            Engine.Run(30.2f);
+            Click(sx.FindChild("Head/Close"));
+            Click(home.FindChild("AllCodeModule/PopMessageBoxModal/moveMain/pnl_btns/btn_left"));
+            Click(home.FindChild(Group + "/Menu/Shuxi"));
+            Start();
+            Engine.Run(1.5f);
+            Assert.True(sx.FindChild("Training").gameObject.activeSelf);
         }
     }
 
@@ -250,6 +268,21 @@ public class CodesTests : SceneTests
             Assert.NotEmpty(group.LinkerLJ.listItems);
             Assert.All(group.LinkerLJ.listItems, l => Assert.InRange(l.time, 0.01f, 1f));
             Assert.InRange(group.LogLJ.listItems.Single().score, 90f, 100f);
+
+            // a round left half answered: the next round's answers start again at the first question
+            foreach (int n in new[] { 3, 6 })
+            {
+                Click(jy.FindChild("Title/Button"));
+                Click(home.FindChild(Group + "/Menu/Xunlian"));
+                Click(jy.FindChild("Home/Start"));
+                Engine.Frame();
+                question = Shown(jy.FindChild("Question/handle"), "tmp(Clone)").Take(6).Select(t => Text(t.FindChild("Code/Text"))).ToArray();
+                Click(jy.FindChild("Question/Menu/Button"));
+                Engine.Frame();
+                foreach (var code in question.Take(n)) Click(choices.First(c => Text(c.FindChild("Answer")) == code));
+                Click(jy.FindChild("Answer/Menu/Over"));
+            }
+            Assert.Contains("正确率 <color=green>100%</color>", Text(jy.FindChild("Score/AllScore")));
         }
     }
 
@@ -305,5 +338,18 @@ public class CodesTests : SceneTests
             Assert.Equal(10, group.LinkerSX.Count);
             Assert.Equal(1, group.LogSX.Count);
         }
+        // a comma-decimal locale reads the files' '.' decimals as they are
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using (var scene = new Scene())
+            {
+                CustomSet(scene, new[] { "A:苹果" }, new[] { "30.5:80.5:1208" });
+                Open(scene);
+                Assert.Equal(80.5f, Model("测试").LogSX.listItems.Single().score);
+            }
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }

@@ -86,6 +86,7 @@ public class Training_SX : MonoBehaviour
     public void Leave()
     {
         curQuestionIndex = 0;
+        CancelInvoke();
         gameObject.SetActive(false);
     }
 

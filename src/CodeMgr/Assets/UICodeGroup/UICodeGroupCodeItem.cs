@@ -151,6 +151,8 @@ public class UICodeGroupCodeItem : MonoBehaviour
 
 	void OnLableEndEdit0(string v)
 	{
+		if(v == codeLable[0].text)
+			return;
 		if(code.Contains(v) == false)
 		{
 			var list = code.LableList;
@@ -172,6 +174,8 @@ public class UICodeGroupCodeItem : MonoBehaviour
 
 	void OnLableEndEdit1(string v)
 	{
+		if(v == codeLable[1].text)
+			return;
 		if(code.Contains(v) == false)
 		{
 			var list = code.LableList;

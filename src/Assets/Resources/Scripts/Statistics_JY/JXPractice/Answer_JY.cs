@@ -302,6 +302,7 @@ public class Answer_JY : MonoBehaviour
         gameObject.SetActive(true);
 
         recordLinkTime = startAnswerTime = Time.time;
+        curAddActiveAnwser = 0;
 
         CreateLinker();
         InitGroup();
@@ -360,7 +361,7 @@ public class Answer_JY : MonoBehaviour
     void AddActiveAnwser()
     {
         int next = curAddActiveAnwser +1;
-        if(next >= curAnswer.Length)
+        if(next >= curQuestion.Length)
             next = 0;
 
         OnCodeEditClick(next);
