@@ -153,11 +153,16 @@ public class MemPalaceTests : SceneTests
             Assert.Equal(6, MemPalaceSets.palaceGroups["书房"].Lables.Count);
             Click(mem.FindChild("myPalace/editPalace/Head/Back"));
 
-            Toggle(mem.FindChild("myPalace/Menu/Edit/Toggle"));    // remove it
+            Toggle(mem.FindChild("myPalace/Menu/Edit/Toggle"));    // remove it: the next one moves up into its row
+            var top = ((RectTransform)home).anchoredPosition;
             Click(home);
             Click(home.FindChild("Remove"));
             Assert.Null(Palace(mem, "书房"));
             Assert.Equal(new[] { "办公室" }, MemPalaceSets.palaceGroups.Keys.ToArray());
+            Assert.Equal(top, ((RectTransform)Palace(mem, "办公室")).anchoredPosition);
+            Click(Palace(mem, "办公室"));                            // and the last one too
+            Click(Palace(mem, "办公室").FindChild("Remove"));
+            Assert.Empty(MemPalaceSets.palaceGroups);
         }
     }
 

@@ -231,6 +231,13 @@ public class UIMyPalace : MonoBehaviour
 			base.gameObject.SetActive(false);
 			MemPalaceSets.Remove(this.mName.text);
 			this.parentPalace.listPalaceGroups.Remove(this.group);
+			List<float> list = new List<float>();
+			for (int i = 0; i < this.parentPalace.listPalaceGroups.Count; i++)
+			{
+				list.Add(this.parentPalace.realHeight);
+			}
+			this.parentPalace.vlScrollbar.Heights = list.ToArray();
+			this.parentPalace.vlScrollbar.Refresh();
 		}
 
 		private void On_EditEnd(string value)

@@ -161,7 +161,7 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
         }
         int idx = 0;
         int hIdx = 0;
-        int n = transform.childCount;
+        int n = childs.Length;
 
         float pp = pixPos;
         if (head != null)
@@ -186,7 +186,7 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
             }
         }
         Dictionary<int, RectTransform> rtList = new Dictionary<int, RectTransform>();
-        float pos = pp - (height - heights[hIdx] - hSpace);
+        float pos = heights.Length == 0 ? pp : pp - (height - heights[hIdx] - hSpace);
         for (int i = idx; i < childs.Length; i++)
         {
             var rtf = childs[i].GetComponent<RectTransform>();
@@ -264,7 +264,11 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
     /// </summary>
     public void MoveByIndex(int idx, bool withEffect)
     {
-        float dis = idx * (heights[idx] + HSpace);
+        float dis = 0;
+        for (int i = 0; i < idx; i++)
+        {
+            dis += heights[i] + HSpace;
+        }
         MoveTo(dis, withEffect);
     }
 
@@ -279,8 +283,8 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
     /// </summary>
     public bool IsHide(int idx, ref float dis)
     {
-        idx = idx % transform.childCount;
-        var rt = transform.GetChild(idx).GetComponent<RectTransform>();
+        idx = idx % childs.Length;
+        var rt = childs[idx];
         float objPos = rt.anchoredPosition.y - rt.sizeDelta.y * rt.pivot.y;
         dis=Math.Abs(objPos)-bodyHeight;
         if(dis>0)

@@ -196,7 +196,7 @@ public class UIEditPalace : MonoBehaviour
     public void Leave ()
     {
         Items.Clear();
-        UIEditPalace_Item[] eps = handle.GetComponentsInChildren<UIEditPalace_Item>();
+        UIEditPalace_Item[] eps = handle.GetComponentsInChildren<UIEditPalace_Item>(true);
         for (int i = 0; i < eps.Length; i++)
         {
             DestroyImmediate(eps[i].gameObject);
