@@ -125,8 +125,11 @@ public class GamesTests : SceneTests
             Assert.Equal(3, blue.Length);
             Click(blue[0]);                                                 // still showing them: not taken
             Assert.Equal("当前分数：0", Text(game.FindChild("Score")));
-            Engine.Run(1.6f);
+            Engine.Run(1.3f);
+            Assert.InRange(blue[1].localEulerAngles.y, 30f, 150f);         // turning after a second
+            Engine.Run(0.5f);
             Assert.DoesNotContain(tiles, t => t.GetComponent<Image>().color == Color.blue);   // turned over
+            Assert.Equal(Quaternion.identity, blue[1].rotation);
             Click(blue[0]);
             Click(blue[0]);                                                 // the same tile twice counts once
             Click(blue[1]);

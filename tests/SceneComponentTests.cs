@@ -16,6 +16,7 @@ public class SceneComponentTests
     {
         using var scene = new Scene();
         var rt = Node(scene, "Panel");
+        rt.pivot = Vector2.zero;                                        // its world y is not its anchored y
         var move = rt.gameObject.AddComponent<MoveEffect>();
         Engine.Frame();
         Assert.Equal(720f - 1440f / 30f, rt.anchoredPosition.x, 1);   // Screen.width in 0.5 s
@@ -23,7 +24,25 @@ public class SceneComponentTests
         Assert.Equal(0f, rt.anchoredPosition.x);
         move.OnReceiveMessage(new[] { "OnLeave", ((int)MoveEffect.eMoveDir.move_right).ToString() });
         Engine.Run(1f);
-        Assert.Equal(720f, rt.anchoredPosition.x);
+        Assert.Equal(new Vector2(720f, 0f), rt.anchoredPosition);
+        move.OnReceiveMessage(new[] { "OnLeave", ((int)MoveEffect.eMoveDir.move_bottom).ToString() });
+        Engine.Frame();
+        Assert.Equal(-1440f / 30f, rt.anchoredPosition.y, 1);           // slides, then rests below
+        Engine.Run(1f);
+        Assert.Equal(-1280f, rt.anchoredPosition.y);
+        foreach (var dir in new[] { MoveEffect.eMoveDir.move_top, MoveEffect.eMoveDir.move_bottom })
+        {
+            move.inDir = dir;
+            rt.gameObject.SetActive(false);
+            rt.gameObject.SetActive(true);
+            Engine.Run(0.3f);
+            Assert.Equal(dir == MoveEffect.eMoveDir.move_top ? -512f : 512f, rt.anchoredPosition.y, 1);   // Screen.height in 0.5 s
+            Engine.Run(0.3f);
+            Assert.Equal(0f, rt.anchoredPosition.y);
+        }
+        move.OnReceiveMessage(new[] { "OnLeave", ((int)MoveEffect.eMoveDir.move_left).ToString() });
+        Engine.Run(1f);
+        Assert.Equal(new Vector2(-720f, 0f), rt.anchoredPosition);
     }
 
     [Fact]
@@ -84,10 +103,43 @@ public class SceneComponentTests
         for (int i = 0; i < 3; i++) rt.FindChild("P" + i);
         rt.gameObject.AddComponent<HorizontalLayoutScrollbar>();
         Engine.Frame();
+        Assert.Equal(720f, ((RectTransform)rt.GetChild(1)).anchoredPosition.x);   // lined up before any drag
         EventSystem.Drag(rt.GetChild(0).gameObject, new Vector2(-2000f, 0f));
         Engine.Run(2f);
         Assert.Equal(-1440f, ((RectTransform)rt.GetChild(0)).anchoredPosition.x, 1);
         Assert.Equal(0f, ((RectTransform)rt.GetChild(2)).anchoredPosition.x, 1);
+    }
+
+    [Fact]
+    public void VerticalLayoutScrollbarScrollsAnItemToTheTopAndOnToShowOneBelowTheView()
+    {
+        using var scene = new Scene();
+        var rt = Sized(Node(scene, "List"), 720f, 500f);
+        Sized((RectTransform)rt.FindChild("[Head]"), 720f, 100f);
+        for (int i = 0; i < 3; i++) rt.FindChild("I" + i);
+        var list = rt.gameObject.AddComponent<VerticalLayoutScrollbar>();
+        list.Heights = new[] { 100f, 300f, 50f, 300f, 100f, 250f };
+        Engine.Frame();
+        list.MoveByIndex(2, false);
+        Assert.Equal(400f, list.PixPos);                                // the heights above it
+        list.IsHideMoveTo(3, false);                                    // its bottom 50 below the body's 400
+        Assert.Equal(450f, list.PixPos);
+        list.MoveByIndex(5, false);                                     // shown: found among the reused rows, not moved
+        list.IsHideMoveTo(5, false);
+        Assert.Equal(850f, list.PixPos);
+    }
+
+    [Fact]
+    public void ScrollbarAutoSizeCountsOneCellALineOnAHandleNarrowerThanACell()
+    {
+        using var scene = new Scene();
+        var rt = Sized(Node(scene, "Bar"), 50f, 100f);
+        var bar = rt.GetComponent<Scrollbar>();
+        bar.handleRect = (RectTransform)rt.FindChild("Handle");
+        for (int i = 0; i < 3; i++) bar.handleRect.FindChild("C" + i);
+        rt.gameObject.AddComponent<ScrollbarAutoSize>();
+        Engine.Frame();
+        Assert.Equal(3 * 100f * 2, rt.sizeDelta.y);                     // three lines of the grid's 100 cells, twice
     }
 
     [Fact]
@@ -123,8 +175,12 @@ public class SceneComponentTests
         flop.FlopCLose(0.5f);
         Engine.Run(0.5f);
         Assert.Equal(90f, rt.localEulerAngles.y, 0);
+        Engine.Run(0.5f);                                               // and stays there
+        Assert.Equal(90f, rt.localEulerAngles.y, 3);
         flop.FlopOpen(0.5f);
-        Engine.Frame();
+        Engine.Run(0.3f);
+        Assert.Equal(36f, rt.localEulerAngles.y, 0);                    // back in its time too
+        Engine.Run(0.2f);
         Assert.Equal(0f, rt.localEulerAngles.y, 0);
     }
 
@@ -271,6 +327,14 @@ public class SceneComponentTests
         Engine.Run(0.5f);
         Assert.False(box.gameObject.activeSelf);
         Assert.True(box != null);
+        int oks = 0;                                                    // shown again: one button, one call a click
+        box.ShowBox("提示", 0.1f, PopMessageBox.eCloseType.move_click);
+        Assert.Single(main.GetComponents<Button>());
+        box.ShowBox("再问", 0.1f, PopMessageBox.eCloseType.move_okcannel, v => oks++);
+        Engine.Run(0.5f);
+        main.FindChild("pnl_btns/btn_left").GetComponent<Button>().Press();
+        Assert.Equal(1, oks);
+        Engine.Run(0.5f);
         scene.LoadBundle();
         box = PopMessageBox.CreateBox(scene.Canvas.transform, "删除？", 0.1f, false, PopMessageBox.eCloseType.move_okcannel, v => got = "ok", v => got = v, 7);
         Assert.Same(scene.Canvas.transform, box.transform.parent);

@@ -240,7 +240,7 @@ public class MoveMessageBox : MonoBehaviour
 			float x = rectTransform.anchoredPosition.x;
 			if (x >= (float)Screen.width)
 			{
-				rectTransform.anchoredPosition = new Vector2((float)Screen.width, rectTransform.position.y);
+				rectTransform.anchoredPosition = new Vector2((float)Screen.width, rectTransform.anchoredPosition.y);
 				return true;
 			}
 			break;
@@ -250,14 +250,14 @@ public class MoveMessageBox : MonoBehaviour
 			float num = rectTransform.anchoredPosition.x + rectTransform.rect.width;
 			if (num <= 0f)
 			{
-				rectTransform.anchoredPosition = new Vector2(-rectTransform.rect.width, rectTransform.position.y);
+				rectTransform.anchoredPosition = new Vector2(-rectTransform.rect.width, rectTransform.anchoredPosition.y);
 				return true;
 			}
 			break;
 		}
 		case MoveMessageBox.eMoveDir.move_top:
 		{
-			float y = rectTransform.anchoredPosition.y;
+			float y = rectTransform.anchoredPosition.y + rectTransform.rect.height;
 			if (y <= 0f)
 			{
 				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, (float)(-(float)Screen.height));
@@ -307,7 +307,7 @@ public class MoveMessageBox : MonoBehaviour
 		}
 		case MoveMessageBox.eMoveDir.move_top:
 		{
-			float y = rectTransform.position.y;
+			float y = rectTransform.anchoredPosition.y;
 			if (y >= MoveMessageBox.offy)
 			{
 				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, MoveMessageBox.offy);
@@ -317,7 +317,7 @@ public class MoveMessageBox : MonoBehaviour
 		}
 		case MoveMessageBox.eMoveDir.move_bottom:
 		{
-			float num2 = rectTransform.position.y + rectTransform.rect.height;
+			float num2 = rectTransform.anchoredPosition.y + rectTransform.rect.height;
 			if (num2 <= (float)Screen.height - MoveMessageBox.offy)
 			{
 				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, (float)Screen.height - rectTransform.rect.height - MoveMessageBox.offx);

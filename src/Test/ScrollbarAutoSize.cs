@@ -28,15 +28,15 @@ public class ScrollbarAutoSize : MonoBehaviour {
             var verticalLayout = scrollbar.handleRect.GetComponent<VerticalLayoutGroup>();
             if (layout != null)
             {
-                int perLineNum = (int)(rect.width / layout.cellSize.x);
+                int perLineNum = Math.Max(1, (int)(rect.width / layout.cellSize.x));
                 int lineNum = num / perLineNum + ((num % perLineNum) > 0 ? 1 : 0);
                 length = (layout.cellSize.y + layout.spacing.y) * lineNum
                     + layout.padding.top + layout.padding.bottom;
             }
             else if (verticalLayout != null)
             {
-                length = num * (verticalLayout.spacing + verticalLayout.padding.top
-                    + verticalLayout.padding.bottom + cellSize.y);
+                length = num * (verticalLayout.spacing + cellSize.y)
+                    + verticalLayout.padding.top + verticalLayout.padding.bottom;
             }
             else
             {

@@ -221,7 +221,7 @@ public class BoxMemoryGame : BaseGame
             {
                 Img.color = myGreen;
             }
-            transform.rotation = new Quaternion(0, 0, 0, 0);
+            transform.rotation = Quaternion.identity;
             startTime = Time.time;
             degree = 0;
         }
@@ -233,7 +233,7 @@ public class BoxMemoryGame : BaseGame
                 transform.Rotate(0, Time.deltaTime * fSpeed, 0);
                 if (degree >= 180)
                 {
-                    transform.rotation = new Quaternion(0, 0, 0, 0);
+                    transform.rotation = Quaternion.identity;
                     isRotation = false;
                 }
                 else if (degree >= 90)

@@ -229,7 +229,7 @@ public class MoveEffect : MonoBehaviour {
                     //退出屏幕外的坐标
                     if (newX <= 0)
                     {
-                        rectTransform.anchoredPosition = new Vector2(-rectTransform.rect.width, rectTransform.position.y);
+                        rectTransform.anchoredPosition = new Vector2(-rectTransform.rect.width, rectTransform.anchoredPosition.y);
 
                         return true;
                     }
@@ -242,7 +242,7 @@ public class MoveEffect : MonoBehaviour {
                     //退出屏幕外的坐标
                     if (newX >= Screen.width)
                     {
-                        rectTransform.anchoredPosition = new Vector2(Screen.width, rectTransform.position.y);
+                        rectTransform.anchoredPosition = new Vector2(Screen.width, rectTransform.anchoredPosition.y);
 
                         return true;
                     }
@@ -266,7 +266,7 @@ public class MoveEffect : MonoBehaviour {
                     float newY = rectTransform.anchoredPosition.y;
 
                     //退出屏幕外的坐标
-                    if (newY < 0)
+                    if (newY < -Screen.height)
                     {
                         rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, -Screen.height);
 
@@ -321,7 +321,7 @@ public class MoveEffect : MonoBehaviour {
                 break;
             case eMoveDir.move_top:
                 {
-                    float newY = rectTransform.position.y;
+                    float newY = rectTransform.anchoredPosition.y;
 
                     if (newY >= 0)
                     {
@@ -334,7 +334,7 @@ public class MoveEffect : MonoBehaviour {
                 break;
             case eMoveDir.move_bottom:
                 {
-                    float newY = rectTransform.position.y + rectTransform.rect.height;
+                    float newY = rectTransform.anchoredPosition.y + rectTransform.rect.height;
 
                     if (newY <= Screen.height)
                     {

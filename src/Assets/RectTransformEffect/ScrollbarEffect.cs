@@ -110,6 +110,7 @@ public class ScrollbarEffect : MonoBehaviour {
         switch (Application.platform)
         {
             case RuntimePlatform.Android:
+            case RuntimePlatform.IPhonePlayer:
                 {
                     if(Input.touchCount > 0)
                     {
@@ -137,8 +138,6 @@ public class ScrollbarEffect : MonoBehaviour {
                         }
                     }
                 }
-                break;
-            case RuntimePlatform.IPhonePlayer:
                 break;
             case RuntimePlatform.WindowsPlayer:
             case RuntimePlatform.WindowsWebPlayer:
@@ -168,7 +167,7 @@ public class ScrollbarEffect : MonoBehaviour {
             float dis = offset * Time.deltaTime * 10;
 
             float dis2 = Math.Abs(offset);
-            if (dis2 <= Math.Abs(dis) || dis2 < 0.0005f || scrollbar.value <= 0 || scrollbar.value >= 1.0f)
+            if (dis2 <= Math.Abs(dis) || dis2 < 0.0005f || (scrollbar.value <= 0 && dis < 0) || (scrollbar.value >= 1.0f && dis > 0))
             {
                 scrollbar.value = destPos;
                 destPos = float.MaxValue;

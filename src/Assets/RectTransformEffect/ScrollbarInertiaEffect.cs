@@ -80,6 +80,7 @@ public class ScrollbarInertiaEffect : MonoBehaviour {
         switch (Application.platform)
         {
             case RuntimePlatform.Android:
+            case RuntimePlatform.IPhonePlayer:
                 {
                     if (Input.touchCount > 0)
                     {
@@ -107,8 +108,6 @@ public class ScrollbarInertiaEffect : MonoBehaviour {
                         }
                     }
                 }
-                break;
-            case RuntimePlatform.IPhonePlayer:
                 break;
             case RuntimePlatform.WindowsPlayer:
             case RuntimePlatform.WindowsWebPlayer:

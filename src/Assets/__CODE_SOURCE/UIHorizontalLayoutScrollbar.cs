@@ -48,10 +48,11 @@ public class HorizontalLayoutScrollbar : MonoBehaviour
             Rect rt = RectTransformUtility.PixelAdjustRect(
                 base.GetComponent<RectTransform>(), base.GetComponent<Canvas>());
             Inertia.maxPixSize = (size - rt.size.x < 0f ? 0f : size - rt.size.x);
+            Refresh();
         }
     }
 
-    float pixPos = -1f;
+    float pixPos = 0f;
     public float PixPos
     {
         get { return pixPos; }

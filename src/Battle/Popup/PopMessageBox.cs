@@ -81,13 +81,19 @@ public class PopMessageBox : MonoBehaviour {
             Transform cTrans = _effectPart.FindChild("pnl_btns").FindChild("btn_right");
             if (okTrans.GetComponent<Button>().onClick.GetPersistentEventCount() == 0)
             {
+                okTrans.GetComponent<Button>().onClick.RemoveListener(click_OK);
                 okTrans.GetComponent<Button>().onClick.AddListener(click_OK);
+                cTrans.GetComponent<Button>().onClick.RemoveListener(click_Cancel);
                 cTrans.GetComponent<Button>().onClick.AddListener(click_Cancel);
             }
 		}
 		else
 		{
-            _effectPart.gameObject.AddComponent<Button>().onClick.AddListener(click_Self);
+            Button selfBtn = _effectPart.GetComponent<Button>();
+            if (selfBtn == null)
+                selfBtn = _effectPart.gameObject.AddComponent<Button>();
+            selfBtn.onClick.RemoveListener(click_Self);
+            selfBtn.onClick.AddListener(click_Self);
 		}
 		Init ();
 		startMoveIn ();		

@@ -24,7 +24,7 @@ public class FlopEffect : MonoBehaviour
 
         if (isCatch())
         {
-            transform.rotation = new Quaternion(0,desDegree,0, transform.rotation.w);
+            transform.rotation = Quaternion.Euler(0, desDegree, 0);
             isRunning = false;
         }
         else
@@ -37,7 +37,7 @@ public class FlopEffect : MonoBehaviour
     bool isCatch()
     {
         bool isCatch = false;
-        if (Math.Abs(desDegree - transform.rotation.y) <= catchValue)
+        if (Math.Abs(desDegree - transform.eulerAngles.y) <= Math.Max(catchValue, Math.Abs(Time.deltaTime * fSpeed)))
         {
             isCatch = true;
         }
