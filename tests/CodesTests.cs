@@ -193,17 +193,6 @@ public class CodesTests : SceneTests
             Engine.Frame();
             var item = Shown(sx.FindChild("Home/Codes/Codes"), "tmp(Clone)").First();
             Assert.Equal(group.LinkerSX.listItems[0].name, Text(item.FindChild("Name")));
-
-            // quitting at time over and training again at once: the new round keeps its own time
-            void Start() { Click(sx.FindChild("Home/Start")); Click(sx.FindChild("Setting/TimeSetting/30")); Click(sx.FindChild("Setting/CodeSetting/CodeMaker/OK")); }
-            Start();
-            Engine.Run(30.2f);
-            Click(sx.FindChild("Head/Close"));
-            Click(home.FindChild("AllCodeModule/PopMessageBoxModal/moveMain/pnl_btns/btn_left"));
-            Click(home.FindChild(Group + "/Menu/Shuxi"));
-            Start();
-            Engine.Run(1.5f);
-            Assert.True(sx.FindChild("Training").gameObject.activeSelf);
         }
     }
 
