@@ -32,7 +32,7 @@ public class UICodeGroupCodeItem : MonoBehaviour
 		{
 			Transform trans = transform.FindChild("Name");
 			codeName = trans.GetComponent<Text>();
-			nameEdit = (InputField)codeName.transform.FindChild("NameEdit").GetComponent<InputField>();
+			nameEdit = codeName.transform.FindChild("NameEdit").GetComponent<InputField>();
 			nameEdit.onEndEdit.AddListener(OnNameEndEdit);
 			nameEdit.gameObject.SetActive(false);
 		}
@@ -42,7 +42,7 @@ public class UICodeGroupCodeItem : MonoBehaviour
 			string transName = "Lable" + i;
 			Transform trans = transform.FindChild(transName);
 			codeLable[i] = trans.GetComponent<Text>();
-			lableEdit[i] = (InputField)codeLable[i].transform.FindChild("LableEdit").GetComponent<InputField>();
+			lableEdit[i] = codeLable[i].transform.FindChild("LableEdit").GetComponent<InputField>();
 			lableEdit[i].gameObject.SetActive(false);
 		}
 		lableEdit[0].onEndEdit.AddListener(OnLableEndEdit0);
