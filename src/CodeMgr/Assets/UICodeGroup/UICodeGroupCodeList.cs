@@ -81,10 +81,10 @@ public class UICodeGroupCodeList : MonoBehaviour
 		RectTransform rect = GetComponent<RectTransform>();
 		Rect r = RectTransformUtility.PixelAdjustRect(rect, GetComponent<Canvas>());
 
-		int xx = (int)(r.size.x / grid.cellSize.x);
-		int yy = (int)(r.size.y / grid.cellSize.y) + 2;
+		int colCount = (int)(r.size.x / grid.cellSize.x);
+		int rowCount = (int)(r.size.y / grid.cellSize.y) + 2;
 
-		int count = xx * yy;
+		int count = colCount * rowCount;
 		for(int i=0; i<count; ++i)
 		{
 			GameObject go = GameObject.Instantiate(codeTmp.gameObject);
