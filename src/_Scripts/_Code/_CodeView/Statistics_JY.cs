@@ -34,8 +34,8 @@ public class Statistics_JY : MonoBehaviour
 	{
 		Rect rect = RectTransformUtility.PixelAdjustRect(handle.GetComponent<RectTransform>(), handle.GetComponent<Canvas>());
 		grid.cellSize = new Vector2(rect.width,40);
-		int row = (int)(rect.size.x/grid.cellSize.x);
-		int column = (int)(rect.size.y/grid.cellSize.y) + 2;
+		int column = (int)(rect.size.x/grid.cellSize.x);
+		int row = (int)(rect.size.y/grid.cellSize.y) + 2;
 		
 		int totalItem = row * column;
 
@@ -44,7 +44,7 @@ public class Statistics_JY : MonoBehaviour
 			GameObject obj = GameObject.Instantiate(itemTmp.gameObject) as GameObject;
 			obj.SetActive(true);
 			obj.transform.SetParent(handle,false);
-			var proj = obj.AddComponent<Statistics_JY_Item>();
+			obj.AddComponent<Statistics_JY_Item>();
 		}
 
 		grid.MaxItemCount = codeGroup.LinkerLJ.Count;
@@ -68,9 +68,9 @@ public class Statistics_JY : MonoBehaviour
 	{
 		if(index < codeGroup.LinkerLJ.Count)
 		{
-			Codes.Link.Item t1 = codeGroup.LinkerLJ.listItems[index];
-			Statistics_JY_Item g = t.GetComponent<Statistics_JY_Item>();
-			g.Enter(t1.name+" => "+t1.to,t1.time);
+			Codes.Link.Item link = codeGroup.LinkerLJ.listItems[index];
+			Statistics_JY_Item item = t.GetComponent<Statistics_JY_Item>();
+			item.Enter(link.name+" => "+link.to,link.time);
 		}
 	}
 	

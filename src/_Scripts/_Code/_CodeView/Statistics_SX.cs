@@ -87,8 +87,8 @@ public class Statistics_SX : MonoBehaviour
 	{
 		Rect rect = RectTransformUtility.PixelAdjustRect(handle.GetComponent<RectTransform>(), handle.GetComponent<Canvas>());
 		grid.cellSize = new Vector2(rect.width,40);
-		int row = (int)(rect.size.x/grid.cellSize.x);
-		int column = (int)(rect.size.y/grid.cellSize.y) + 2;
+		int column = (int)(rect.size.x/grid.cellSize.x);
+		int row = (int)(rect.size.y/grid.cellSize.y) + 2;
 		
 		int totalItem = row * column;
 		
@@ -97,7 +97,7 @@ public class Statistics_SX : MonoBehaviour
 			GameObject obj = GameObject.Instantiate(itemTmp.gameObject) as GameObject;
 			obj.SetActive(true);
 			obj.transform.SetParent(handle,false);
-			var proj = obj.AddComponent<Statistics_SX_Item>();
+			obj.AddComponent<Statistics_SX_Item>();
 		}
 		
 		grid.MaxItemCount = codeGroup.LinkerSX.Count;
@@ -107,9 +107,9 @@ public class Statistics_SX : MonoBehaviour
 	{
 		if(index < codeGroup.LinkerSX.Count)
 		{
-			Codes.Link.Item t1 = codeGroup.LinkerSX.listItems[index];
-			Statistics_SX_Item g = t.GetComponent<Statistics_SX_Item>();
-			g.Enter(t1.name,t1.time);
+			Codes.Link.Item link = codeGroup.LinkerSX.listItems[index];
+			Statistics_SX_Item item = t.GetComponent<Statistics_SX_Item>();
+			item.Enter(link.name,link.time);
 		}
 	}
 	
