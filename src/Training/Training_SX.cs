@@ -114,18 +114,18 @@ public class Training_SX : MonoBehaviour
         OnTrainingEnd(codesTime);
     }
 
-    private float ttime = 0.1f;
+    private float flopTime = 0.1f;
     void PreQuestion()
     {
-        flopQuestion.FlopCLose(ttime);
+        flopQuestion.FlopCLose(flopTime);
         disable.SetActive(true);
-        Invoke("Question", ttime);
+        Invoke("Question", flopTime);
     }
 
     void Question()
     {
         disable.SetActive(false);
-        flopQuestion.FlopOpen(ttime);
+        flopQuestion.FlopOpen(flopTime);
         questionTime = Time.time;
         Question_ZN();
     }
@@ -191,18 +191,18 @@ public class Training_SX : MonoBehaviour
     void SetCode(GameObject obj, bool cname, Code code)
     {
         Text text = obj.transform.FindChild("Text").GetComponent<Text>();
-        Text text2 = obj.transform.FindChild("Name").GetComponent<Text>();
+        Text nameText = obj.transform.FindChild("Name").GetComponent<Text>();
         WebImage webImg = obj.GetComponent<WebImage>();
         if (cname) {
             text.text = code.Name;
-            text2.text = string.Empty;
+            nameText.text = string.Empty;
             webImg.NewImage = null;
         }
         else {
             int rindex = Random.Range(0, code.LableCount);
             Lable lable = code.GetRandomLable(rindex);
             text.text = string.Empty;
-            text2.text = lable.Name;
+            nameText.text = lable.Name;
             webImg.NewImage = lable.Image;
         }
     }
