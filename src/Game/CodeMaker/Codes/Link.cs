@@ -59,7 +59,6 @@ namespace Codes{
                 Sort();
             }
         }
-        static System.Comparison<Item> bt;
 
         public void Sort () {
             listItems.Sort((Item l, Item r)=>{
