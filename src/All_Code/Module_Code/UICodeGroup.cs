@@ -103,7 +103,7 @@ public class UICodeGroup : MonoBehaviour
     }
 
     /// <summary>
-    /// UICodeGroupMenu - XMLStatLabel
+    /// UICodeGroupMenu - Statistics
     /// </summary>
     /// <param name="v"></param>
     public void OnTongji(bool v)
