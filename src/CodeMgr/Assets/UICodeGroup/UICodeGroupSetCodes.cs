@@ -13,8 +13,7 @@ public class UICodeGroupSetCodes : MonoBehaviour
 
 	void Awake()
 	{
-		Transform node = transform;
-		scrollbar = node.FindChild("Scrollbar").GetComponent<Scrollbar>();
+		scrollbar = transform.FindChild("Scrollbar").GetComponent<Scrollbar>();
 		scrollbar.gameObject.AddComponent<ScrollbarInertiaEffect>();
 		scrollbar.gameObject.AddComponent<ScrollbarAutoSize>();
 		
@@ -48,10 +47,10 @@ public class UICodeGroupSetCodes : MonoBehaviour
 
 	public void UpdateCounts()
 	{
-		var c = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>(true);
-		for(int i=0; i<c.Length; ++i)
+		var items = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>(true);
+		for(int i=0; i<items.Length; ++i)
 		{
-			c[i].UpdateCount();
+			items[i].UpdateCount();
 		}
 	}
 
@@ -168,14 +167,14 @@ public class UICodeGroupSetCodes : MonoBehaviour
 		else if(type == "remove")
 		{
 			UICodeGroupSet_UICodes_UICodeGroup pre = null;
-			UICodeGroupSet_UICodes_UICodeGroup activeEdit = null;
+			UICodeGroupSet_UICodes_UICodeGroup next = null;
 			UICodeGroupSet_UICodes_UICodeGroup[] arr = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>();
 			for(int i=0; i<arr.Length; ++i)
 			{
 				if(group.codeGroup.Guid == arr[i].codeGroup.Guid)
 				{
 					if(i < arr.Length - 1)
-						activeEdit = arr[i + 1];
+						next = arr[i + 1];
 
 					Codes.CodeGroupSet.Self.Remove(group.codeGroup.Guid);
 					GameObject.DestroyImmediate(group.gameObject);
@@ -185,8 +184,8 @@ public class UICodeGroupSetCodes : MonoBehaviour
 				pre = arr[i];
 			}
 
-			if(activeEdit != null)
-				OnClick_CodeGroup("edit", activeEdit);
+			if(next != null)
+				OnClick_CodeGroup("edit", next);
 			else if(pre != null)
 				OnClick_CodeGroup("edit", pre);
 		}
@@ -240,10 +239,10 @@ public class UICodeGroupSetCodes : MonoBehaviour
 	{
 		EditMode em = edit ? EditMode.Pre : EditMode.No;
 		
-		var c = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>();
-		for(int i=0; i<c.Length; ++i)
+		var items = handle.transform.GetComponentsInChildren<UICodeGroupSet_UICodes_UICodeGroup>();
+		for(int i=0; i<items.Length; ++i)
 		{
-			c[i].SetEditMode(em);
+			items[i].SetEditMode(em);
 		}
 		
 		if(edit == false)
