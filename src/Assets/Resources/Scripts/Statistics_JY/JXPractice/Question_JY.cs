@@ -108,8 +108,8 @@ public class Question_JY : MonoBehaviour
         //随机排序
         allList.Sort(delegate (ScoreCode l, ScoreCode r)
         {
-            if (l.s > r.s) return 1;
-            else if (l.s < r.s) return -1;
+            if (l.sortKey > r.sortKey) return 1;
+            else if (l.sortKey < r.sortKey) return -1;
             return 0;
         });
 
@@ -135,11 +135,11 @@ public class Question_JY : MonoBehaviour
     private class ScoreCode
     {
         public Codes.Code code;
-        public int s;
+        public int sortKey;
         public ScoreCode(Codes.Code code)
         {
             this.code = code;
-            s = UnityEngine.Random.Range(0, 1000);
+            sortKey = UnityEngine.Random.Range(0, 1000);
         }
     }
 }
