@@ -68,14 +68,14 @@ public class Score_JY : MonoBehaviour
     {
         GameObject gobj = t.gameObject;
         gobj.transform.FindChild("Idx").GetComponentInChildren<Text>().text = (index + 1).ToString();
-        Text t1 = gobj.transform.FindChild("Code").GetComponentInChildren<Text>();
-        t1.text = curQuestion[index];
+        Text text = gobj.transform.FindChild("Code").GetComponentInChildren<Text>();
+        text.text = curQuestion[index];
         Image img = gobj.transform.FindChild("Score").GetComponent<Image>();
         bool isTrue = curQuestion[index] == curAnswer[index];
         img.color = isTrue ? Color.green : Color.red;
 
-        t1 = gobj.transform.FindChild("Score").GetComponentInChildren<Text>();
-        t1.text = curAnswer[index];
+        text = gobj.transform.FindChild("Score").GetComponentInChildren<Text>();
+        text.text = curAnswer[index];
     }
     
     public void OnEnter()
