@@ -54,7 +54,6 @@ namespace Codes{
 
         static void Load_CodeGroup(XmlNode xmlNode, CodeGroup group) {
             XmlNodeList nodeList = xmlNode.SelectNodes("Code");
-            Code[] codeUsed = new Code[nodeList.Count];
             for (int i = 0; i < nodeList.Count; i++) {
                 XmlNode node = nodeList[i];
                 string name = node.Attributes["name"].Value;
