@@ -30,7 +30,7 @@ public class UIClassify : MonoBehaviour
     {
         foreach (string group in imageLibary.Keys)
         {
-            GameObject go = GameObject.Instantiate(tmp.gameObject) as GameObject;
+            GameObject go = GameObject.Instantiate(tmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle);
             go.transform.localScale = Vector3.one;
@@ -178,7 +178,7 @@ public class UIImageView : MonoBehaviour
             {
                 if (idx++ % 1 == 0) yield return null;
 
-                GameObject go = GameObject.Instantiate(tmp.gameObject) as GameObject;
+                GameObject go = GameObject.Instantiate(tmp.gameObject);
                 go.SetActive(true);
                 go.transform.SetParent(handle);
                 go.transform.localScale = Vector3.one;

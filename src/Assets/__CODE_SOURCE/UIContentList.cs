@@ -107,7 +107,7 @@ public class ContentList : MonoBehaviour
 
             foreach (VoiceStudyData voice in value.voiceStudyData)
             {
-                GameObject go = GameObject.Instantiate(itemTemplate) as GameObject;
+                GameObject go = GameObject.Instantiate(itemTemplate);
                 go.SetActive(true);
                 ListItem_Movice item = go.AddComponent<ListItem_Movice>();
                 item.Idx = voice.idx;
@@ -119,7 +119,7 @@ public class ContentList : MonoBehaviour
 
             foreach (TextAskData ask in value.textAskData)
             {
-                GameObject go = GameObject.Instantiate(itemTemplate) as GameObject;
+                GameObject go = GameObject.Instantiate(itemTemplate);
                 go.SetActive(true);
                 ListItem_TextAsk item = go.AddComponent<ListItem_TextAsk>();
                 item.Idx = ask.idx;

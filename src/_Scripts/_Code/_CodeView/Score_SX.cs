@@ -71,7 +71,7 @@ public class Score_SX : MonoBehaviour
 		int idx = 0;
 		foreach(var index in sortCode)
 		{
-			GameObject obj = GameObject.Instantiate(codeScoreTmp.gameObject) as GameObject;
+			GameObject obj = GameObject.Instantiate(codeScoreTmp.gameObject);
 			obj.transform.parent = handle.transform;
 			obj.SetActive(true);
 

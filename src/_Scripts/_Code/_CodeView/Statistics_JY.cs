@@ -41,7 +41,7 @@ public class Statistics_JY : MonoBehaviour
 
 		for (int i = 0 ; i < totalItem ; ++ i )
 		{
-			GameObject obj = GameObject.Instantiate(itemTmp.gameObject) as GameObject;
+			GameObject obj = GameObject.Instantiate(itemTmp.gameObject);
 			obj.SetActive(true);
 			obj.transform.SetParent(handle,false);
 			obj.AddComponent<Statistics_JY_Item>();
