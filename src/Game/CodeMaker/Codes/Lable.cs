@@ -96,11 +96,11 @@ namespace Codes{
             }
         }
 
-        public void OnRenameGroup(string nname) {
-            CommonSet.Self.SetCodes(guid, "group", nname);
+        public void OnRenameGroup(string newName) {
+            CommonSet.Self.SetCodes(guid, "group", newName);
         }
-        public void OnRenameCode(string nname) {
-            CommonSet.Self.SetCodes(guid, "code", nname);
+        public void OnRenameCode(string newName) {
+            CommonSet.Self.SetCodes(guid, "code", newName);
         }
     }
 }
