@@ -178,10 +178,10 @@ public class Answer_JY : MonoBehaviour
         itemsTop = handleTop.GetComponentsInChildren<Answer_JY_Top>();
 
         //Bottom
-        RectTransform rectTr2 = handleBottom.GetComponent<RectTransform>();
-        gridBottom.cellSize = new Vector2((rectTr2.rect.size.x - 10) / 10, (rectTr2.rect.size.y - 5) / 5);
+        RectTransform rectTrBottom = handleBottom.GetComponent<RectTransform>();
+        gridBottom.cellSize = new Vector2((rectTrBottom.rect.size.x - 10) / 10, (rectTrBottom.rect.size.y - 5) / 5);
 
-        newRect = RectTransformUtility.PixelAdjustRect(rectTr2, handleBottom.GetComponent<Canvas>());
+        newRect = RectTransformUtility.PixelAdjustRect(rectTrBottom, handleBottom.GetComponent<Canvas>());
         colCount = (int)(newRect.size.x / (gridBottom.cellSize.x + gridBottom.spacing.x));
         rowCount = (int)(newRect.size.y / (gridBottom.cellSize.y + gridBottom.spacing.y)) + 2;
 
