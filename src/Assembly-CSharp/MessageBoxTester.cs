@@ -2,8 +2,6 @@ using UnityEngine;
 
 public class MessageBoxTester : MonoBehaviour
 {
-	private static MoveMessageBox.moxDelegateFunc cs;
-
 	private void Start()
 	{
 		MoveMessageBox.CreateBox(base.transform, "是的噶速度噶速度过", MoveMessageBox.eMoveDir.move_left, 2f, MoveMessageBox.eCloseType.move_click, new MoveMessageBox.moxDelegateFunc(this.OK), delegate(object v)

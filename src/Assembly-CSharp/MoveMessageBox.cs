@@ -118,8 +118,7 @@ public class MoveMessageBox : MonoBehaviour
 
 	public static MoveMessageBox CreateBox(Transform _parent, string str, MoveMessageBox.eMoveDir mdir, float fmt, MoveMessageBox.eCloseType ct, MoveMessageBox.moxDelegateFunc funcOK, MoveMessageBox.moxDelegateFunc funcCancel, object funcValues)
 	{
-		GameObject gameObject = null;
-		gameObject = (UnityEngine.Object.Instantiate(WebResources.Load<GameObject>("MoveMessageBox.prefab")) as GameObject);
+		GameObject gameObject = UnityEngine.Object.Instantiate(WebResources.Load<GameObject>("MoveMessageBox.prefab"));
 		MoveMessageBox moveMessageBox = (!(gameObject != null)) ? null : gameObject.AddComponent<MoveMessageBox>();
 		if (moveMessageBox != null)
 		{
@@ -133,10 +132,10 @@ public class MoveMessageBox : MonoBehaviour
 				moveMessageBox.mfuncOK = funcOK;
 				moveMessageBox.mfuncCancel = funcCancel;
 				moveMessageBox.mfuncValues = funcValues;
-				Transform transform = moveMessageBox.transform.FindChild("pnl_btns").FindChild("btn_left");
-				Transform transform2 = moveMessageBox.transform.FindChild("pnl_btns").FindChild("btn_right");
-				transform.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(moveMessageBox.click_OK));
-				transform2.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(moveMessageBox.click_Cancel));
+				Transform okTrans = moveMessageBox.transform.FindChild("pnl_btns").FindChild("btn_left");
+				Transform cancelTrans = moveMessageBox.transform.FindChild("pnl_btns").FindChild("btn_right");
+				okTrans.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(moveMessageBox.click_OK));
+				cancelTrans.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(moveMessageBox.click_Cancel));
 			}
 			else
 			{
@@ -247,8 +246,8 @@ public class MoveMessageBox : MonoBehaviour
 		}
 		case MoveMessageBox.eMoveDir.move_right:
 		{
-			float num = rectTransform.anchoredPosition.x + rectTransform.rect.width;
-			if (num <= 0f)
+			float right = rectTransform.anchoredPosition.x + rectTransform.rect.width;
+			if (right <= 0f)
 			{
 				rectTransform.anchoredPosition = new Vector2(-rectTransform.rect.width, rectTransform.anchoredPosition.y);
 				return true;
@@ -257,19 +256,19 @@ public class MoveMessageBox : MonoBehaviour
 		}
 		case MoveMessageBox.eMoveDir.move_top:
 		{
-			float y = rectTransform.anchoredPosition.y + rectTransform.rect.height;
-			if (y <= 0f)
+			float top = rectTransform.anchoredPosition.y + rectTransform.rect.height;
+			if (top <= 0f)
 			{
-				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, (float)(-(float)Screen.height));
+				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, -(float)Screen.height);
 				return true;
 			}
 			break;
 		}
 		case MoveMessageBox.eMoveDir.move_bottom:
 		{
-			float num2 = rectTransform.anchoredPosition.y;
-			UnityEngine.Debug.Log(num2);
-			if (num2 >= (float)Screen.height)
+			float y = rectTransform.anchoredPosition.y;
+			UnityEngine.Debug.Log(y);
+			if (y >= (float)Screen.height)
 			{
 				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, (float)Screen.height);
 				return true;
@@ -287,8 +286,8 @@ public class MoveMessageBox : MonoBehaviour
 		{
 		case MoveMessageBox.eMoveDir.move_left:
 		{
-			float num = rectTransform.anchoredPosition.x + rectTransform.rect.width;
-			if (num <= (float)Screen.width - MoveMessageBox.offx)
+			float right = rectTransform.anchoredPosition.x + rectTransform.rect.width;
+			if (right <= (float)Screen.width - MoveMessageBox.offx)
 			{
 				rectTransform.anchoredPosition = new Vector2((float)Screen.width - rectTransform.rect.width - MoveMessageBox.offx, rectTransform.anchoredPosition.y);
 				return true;
@@ -317,8 +316,8 @@ public class MoveMessageBox : MonoBehaviour
 		}
 		case MoveMessageBox.eMoveDir.move_bottom:
 		{
-			float num2 = rectTransform.anchoredPosition.y + rectTransform.rect.height;
-			if (num2 <= (float)Screen.height - MoveMessageBox.offy)
+			float top = rectTransform.anchoredPosition.y + rectTransform.rect.height;
+			if (top <= (float)Screen.height - MoveMessageBox.offy)
 			{
 				rectTransform.anchoredPosition = new Vector2(rectTransform.anchoredPosition.x, (float)Screen.height - rectTransform.rect.height - MoveMessageBox.offx);
 				return true;
