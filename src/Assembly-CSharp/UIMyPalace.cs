@@ -46,25 +46,25 @@ public class UIMyPalace : MonoBehaviour
 		this.temp.gameObject.SetActive(false);
 		this.mBack = base.transform.FindChild("Head").FindChild("Back").GetComponent<Button>();
 		this.mBack.onClick.AddListener(new UnityAction(this.OnClick_Back));
-		Transform transform = base.transform.FindChild("Menu");
-		Button component = transform.FindChild("Add").FindChild("Add").GetComponent<Button>();
-		component.onClick.AddListener(new UnityAction(this.OnClick_Add));
-		this.toggle = transform.FindChild("Edit").FindChild("Toggle").GetComponent<Toggle>();
+		Transform menu = base.transform.FindChild("Menu");
+		Button add = menu.FindChild("Add").FindChild("Add").GetComponent<Button>();
+		add.onClick.AddListener(new UnityAction(this.OnClick_Add));
+		this.toggle = menu.FindChild("Edit").FindChild("Toggle").GetComponent<Toggle>();
 		this.toggle.onValueChanged.AddListener(new UnityAction<bool>(this.OnValueChange_Edit));
 		this.editLable = this.toggle.transform.FindChild("EditLabel").GetComponent<Text>();
 	}
 
 	private void Start()
 	{
-		float f = 3f;
-		RectTransform component = this.handle.GetComponent<RectTransform>();
-		this.realHeight = (component.rect.size.y * 0.6f - f * this.vlScrollbar.HSpace) / f;
-		Rect rect = RectTransformUtility.PixelAdjustRect(component, this.handle.GetComponent<Canvas>());
-		Rect rect2 = RectTransformUtility.PixelAdjustRect(this.vlScrollbar.GetComponent<RectTransform>(), this.vlScrollbar.GetComponent<Canvas>());
-		int num = (int)(rect.size.x / rect2.size.x);
-		int num2 = (int)(rect.size.y / this.realHeight) + 2;
-		int num3 = num * num2;
-		for (int i = 0; i < num3; i++)
+		float rowsShown = 3f;
+		RectTransform rtHandle = this.handle.GetComponent<RectTransform>();
+		this.realHeight = (rtHandle.rect.size.y * 0.6f - rowsShown * this.vlScrollbar.HSpace) / rowsShown;
+		Rect rcHandle = RectTransformUtility.PixelAdjustRect(rtHandle, this.handle.GetComponent<Canvas>());
+		Rect rcScrollbar = RectTransformUtility.PixelAdjustRect(this.vlScrollbar.GetComponent<RectTransform>(), this.vlScrollbar.GetComponent<Canvas>());
+		int columns = (int)(rcHandle.size.x / rcScrollbar.size.x);
+		int rows = (int)(rcHandle.size.y / this.realHeight) + 2;
+		int total = columns * rows;
+		for (int i = 0; i < total; i++)
 		{
 			GameObject gameObject = Instantiate<GameObject>(this.temp.gameObject);
 			gameObject.SetActive(true);
@@ -82,12 +82,12 @@ public class UIMyPalace : MonoBehaviour
 
 	private void OnRefreshItem(Dictionary<int, RectTransform> dic)
 	{
-		foreach (int current in dic.Keys)
+		foreach (int index in dic.Keys)
 		{
-			if (this.listPalaceGroups.Count > current)
+			if (this.listPalaceGroups.Count > index)
 			{
-				UIMyPalace.UIMyPalaceItem component = dic[current].GetComponent<UIMyPalace.UIMyPalaceItem>();
-				component.Enter(current, this.listPalaceGroups[current], this);
+				UIMyPalace.UIMyPalaceItem item = dic[index].GetComponent<UIMyPalace.UIMyPalaceItem>();
+				item.Enter(index, this.listPalaceGroups[index], this);
 			}
 		}
 	}
@@ -125,9 +125,9 @@ public class UIMyPalace : MonoBehaviour
 
 	public void CloseGroupItemEdit()
 	{
-		foreach (UIMyPalace.UIMyPalaceItem current in this.palaceItems)
+		foreach (UIMyPalace.UIMyPalaceItem item in this.palaceItems)
 		{
-			current.SetEditMode(false);
+			item.SetEditMode(false);
 		}
 	}
 
@@ -151,9 +151,9 @@ public class UIMyPalace : MonoBehaviour
 		}
 		List<float> list = new List<float>();
 		this.listPalaceGroups.Clear();
-		foreach (PalaceGroup current in MemPalaceSets.palaceGroups.Values)
+		foreach (PalaceGroup group in MemPalaceSets.palaceGroups.Values)
 		{
-			this.listPalaceGroups.Add(current);
+			this.listPalaceGroups.Add(group);
 			list.Add(this.realHeight);
 		}
 		this.vlScrollbar.Heights = list.ToArray();
@@ -266,7 +266,7 @@ public class UIMyPalace : MonoBehaviour
 			for (int i = 0; i < this.group.Lables.Count; i++)
 			{
 				PalaceLable palaceLable = this.group.Lables[i];
-				text += string.Format("{0}.{1} ", (int)(i + 1), palaceLable.name);
+				text += string.Format("{0}.{1} ", i + 1, palaceLable.name);
 				if (text.Length >= UIMyPalace.UIMyPalaceItem.maxDescLength)
 				{
 					if (i != this.group.Lables.Count - 1)
