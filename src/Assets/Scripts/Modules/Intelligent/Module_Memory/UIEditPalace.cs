@@ -16,7 +16,7 @@ public class UIEditPalace : MonoBehaviour
 
     private PalaceGroup group;
 
-    private UIMyPalace.UIMyPalaceItem parentPalace;
+    private UIMyPalace.UIMyPalaceItem palaceItem;
 
     private Button imageEdit;
 
@@ -69,16 +69,16 @@ public class UIEditPalace : MonoBehaviour
 
         float height = parent.rect.height, width = parent.rect.width;
 
-        float dif = size.y / size.x;
+        float ratio = size.y / size.x;
 
-        if (dif > 1)
+        if (ratio > 1)
         {
-            float rw = height / dif;
+            float rw = height / ratio;
             rt.sizeDelta = new Vector2(rw, height);
         }
         else
         {
-            float rh = width * dif;
+            float rh = width * ratio;
             rt.sizeDelta = new Vector2(width, rh);
         }
     }
@@ -111,7 +111,7 @@ public class UIEditPalace : MonoBehaviour
     {
         toggle.isOn = true;
         AddItem(MemPalaceSets.AddLable(group.name));
-        parentPalace.Reset();
+        palaceItem.Reset();
     }
 
     private void OnValueChange_Edit (bool v)
@@ -165,7 +165,7 @@ public class UIEditPalace : MonoBehaviour
         Items.RemoveAt(id);
         MemPalaceSets.RemoveLable(group.name, id);
         ResetItems();
-        parentPalace.Reset();
+        palaceItem.Reset();
     }
 
     private void AddItem (PalaceLable lable)
@@ -178,14 +178,14 @@ public class UIEditPalace : MonoBehaviour
         Items.Add(ep);
     }
 
-    public void Enter (PalaceGroup group, UIMyPalace.UIMyPalaceItem parentPalace)
+    public void Enter (PalaceGroup group, UIMyPalace.UIMyPalaceItem palaceItem)
     {
         this.gameObject.SetActive(true);
         this.group = group;
-        this.parentPalace = parentPalace;
+        this.palaceItem = palaceItem;
         imgPalace.NewImage = group.image;
         this.scrollbar.value = 1f;
-        parentPalace.SetScrollbar(false);
+        palaceItem.SetScrollbar(false);
         Title.text = group.name;
         foreach (var item in group.Lables)
         {
@@ -201,7 +201,7 @@ public class UIEditPalace : MonoBehaviour
         {
             DestroyImmediate(eps[i].gameObject);
         }
-        parentPalace.SetScrollbar(true);
+        palaceItem.SetScrollbar(true);
     }
 
     public class UIEditPalace_Item : MonoBehaviour
@@ -252,7 +252,7 @@ public class UIEditPalace : MonoBehaviour
             lable.name = value;
             MemPalaceSets.IsDirty = true;
             mName.text = value;
-            parentPalace.parentPalace.Reset();
+            parentPalace.palaceItem.Reset();
         }
 
         public void SetEditMode (bool mode)
