@@ -81,7 +81,7 @@ namespace xmlSets
 
         private static string GetDefName ()
         {
-            int num = 0;
+            int maxNumber = 0;
             foreach (var group in palaceGroups.Values)
             {
                 if (group.name.Contains(defName) == true)
@@ -92,13 +92,13 @@ namespace xmlSets
                         continue;
                     }
                     int parsed;
-                    if (int.TryParse(number, out parsed) && parsed > num)
+                    if (int.TryParse(number, out parsed) && parsed > maxNumber)
                     {
-                        num = parsed;
+                        maxNumber = parsed;
                     }
                 }
             }
-            return defName + (num + 1);
+            return defName + (maxNumber + 1);
         }
 
         public static bool CanUseName (string name)
