@@ -85,9 +85,9 @@ public class PositionPerformance : MonoBehaviour
     {
         Rect rcHandle = RectTransformUtility.PixelAdjustRect(handle.GetComponent<RectTransform>(), handle.GetComponent<Canvas>());
         Rect rcItem = RectTransformUtility.PixelAdjustRect(vlScrollbar.GetComponent<RectTransform>(), vlScrollbar.GetComponent<Canvas>());
-        int count = (int)(rcHandle.size.x / rcItem.size.x);
-        int size = (int)(rcHandle.size.y / (minItemHeight + vlScrollbar.HSpace)) + 2;
-        int total = count * size;
+        int columns = (int)(rcHandle.size.x / rcItem.size.x);
+        int rows = (int)(rcHandle.size.y / (minItemHeight + vlScrollbar.HSpace)) + 2;
+        int total = columns * rows;
         for (int i = 0; i < total; ++i)
         {
             GameObject go = GameObject.Instantiate(itemTmp.gameObject);
@@ -106,10 +106,10 @@ public class PositionPerformance : MonoBehaviour
 
     private void OnRefreshItem(Dictionary<int, RectTransform> dic)
     {
-        foreach (var item in dic.Keys)
+        foreach (var index in dic.Keys)
         {
-            var itemtest = dic[item].GetComponent<PositionPerformanceItem>();
-            itemtest.Enter(item);
+            var item = dic[index].GetComponent<PositionPerformanceItem>();
+            item.Enter(index);
         }
     }
 
