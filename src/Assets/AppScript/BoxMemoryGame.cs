@@ -156,8 +156,8 @@ public class BoxMemoryGame : BaseGame
         //高亮
         for (int i = 0; i < rightPosition.Length; i++)
         {
-            var tmp = handle.transform.GetChild(i).GetComponent<BoxMemoryGameItem>();
-            tmp.Enter(i, rightPosition[i]);
+            var item = handle.transform.GetChild(i).GetComponent<BoxMemoryGameItem>();
+            item.Enter(i, rightPosition[i]);
         }
         usedPosition.Clear();
     }

@@ -62,14 +62,14 @@ public class GamesHome : MonoBehaviour
         over.gameObject.SetActive(false);
 
         #endregion
-        var v = transform.FindChild("Games");
-        dicGames.Add("Game.NewFound", v.FindChild("Game.NewFound").gameObject.AddComponent<NewFoundGame>());//第一题：新发现
-        dicGames.Add("Game.BoxMemory", v.FindChild("Game.BoxMemory").gameObject.AddComponent<BoxMemoryGame>());//第二题：方块速记游戏
-        dicGames.Add("Game.MagicWall", v.FindChild("Game.MagicWall").gameObject.AddComponent<MagicWallGame>());//第三题：魔方墙（x分钟）
-        dicGames.Add("Game.StroopTest", v.FindChild("Game.StroopTest").gameObject.AddComponent<StroopTestGame>());//第四题：Stroop颜色词语测试
-        foreach (var go in dicGames.Values)
+        var games = transform.FindChild("Games");
+        dicGames.Add("Game.NewFound", games.FindChild("Game.NewFound").gameObject.AddComponent<NewFoundGame>());//第一题：新发现
+        dicGames.Add("Game.BoxMemory", games.FindChild("Game.BoxMemory").gameObject.AddComponent<BoxMemoryGame>());//第二题：方块速记游戏
+        dicGames.Add("Game.MagicWall", games.FindChild("Game.MagicWall").gameObject.AddComponent<MagicWallGame>());//第三题：魔方墙（x分钟）
+        dicGames.Add("Game.StroopTest", games.FindChild("Game.StroopTest").gameObject.AddComponent<StroopTestGame>());//第四题：Stroop颜色词语测试
+        foreach (var game in dicGames.Values)
         {
-            go.gameObject.SetActive(false);
+            game.gameObject.SetActive(false);
         }
         if (IsOpenTest)
         {
@@ -128,8 +128,8 @@ public class GamesHome : MonoBehaviour
                 Logo.sprite = dicLogos[curGame.SaveName];
             }
             rule.text = curGame.Rule;
-            var v = xmlSets.GamesSets.GetData(curGame.SaveName);
-            History.text = "历史最佳成绩：" + v.score;
+            var data = xmlSets.GamesSets.GetData(curGame.SaveName);
+            History.text = "历史最佳成绩：" + data.score;
         }
         else
         {
@@ -143,9 +143,9 @@ public class GamesHome : MonoBehaviour
         {
             if (!Home.gameObject.activeSelf)
             {
-                foreach (var go in dicGames.Values)
+                foreach (var game in dicGames.Values)
                 {
-                    go.gameObject.SetActive(false);
+                    game.gameObject.SetActive(false);
                 }
                 over.gameObject.SetActive(false);
                 ReturnHome();

@@ -53,8 +53,8 @@ public class GamesOver : MonoBehaviour
         {
             Logo.sprite = GamesHome.dicLogos[GamesHome.Self.curGame.SaveName];
         }
-        var v = xmlSets.GamesSets.SetValue(GamesHome.Self.curGame.SaveName, GamesHome.Self.curGame.Score, 0, 1);
-        History.text = "历史最佳成绩：" + v.score;
+        var data = xmlSets.GamesSets.SetValue(GamesHome.Self.curGame.SaveName, GamesHome.Self.curGame.Score, 0, 1);
+        History.text = "历史最佳成绩：" + data.score;
         result.text = "当前成绩：" + GamesHome.Self.curGame.Score;
     }
 

@@ -78,8 +78,8 @@ public class MagicWallGame : BaseGame
         var left = transform.FindChild("Left");
         for (int i = 0; i < maxHP; i++)
         {
-            var v = "HP" + i;
-            HPs[i] = left.FindChild("Panel2").FindChild(v);
+            var hpName = "HP" + i;
+            HPs[i] = left.FindChild("Panel2").FindChild(hpName);
         }
         rtTime = left.FindChild("Panel1").FindChild("time").GetComponent<RectTransform>();
         rtProtime = rtTime.FindChild("pro").GetComponent<RectTransform>();
@@ -114,8 +114,8 @@ public class MagicWallGame : BaseGame
         float wd = (dis - 20) / handleTop.constraintCount;
         handleTop.cellSize = new Vector2(wd, wd);
         handleBottom.cellSize = new Vector2(wd, wd);
-        var v = transform.FindChild("Left").GetComponent<RectTransform>();
-        maxLen = v.rect.size.y * 0.5f - 22;
+        var rtLeft = transform.FindChild("Left").GetComponent<RectTransform>();
+        maxLen = rtLeft.rect.size.y * 0.5f - 22;
     }
 	
 	/// <summary>
