@@ -166,8 +166,8 @@ public class ScrollbarEffect : MonoBehaviour {
             float offset = destPos - scrollbar.value;
             float dis = offset * Time.deltaTime * 10;
 
-            float dis2 = Math.Abs(offset);
-            if (dis2 <= Math.Abs(dis) || dis2 < 0.0005f || (scrollbar.value <= 0 && dis < 0) || (scrollbar.value >= 1.0f && dis > 0))
+            float absOffset = Math.Abs(offset);
+            if (absOffset <= Math.Abs(dis) || absOffset < 0.0005f || (scrollbar.value <= 0 && dis < 0) || (scrollbar.value >= 1.0f && dis > 0))
             {
                 scrollbar.value = destPos;
                 destPos = float.MaxValue;
@@ -189,9 +189,9 @@ public class ScrollbarEffect : MonoBehaviour {
         {
             RectTransform backRect = backGround.GetComponent<RectTransform>();
 
-            Vector2 pos2 = backRect.anchoredPosition;
-            pos2.x = -(backRect.rect.width - Screen.width) * (1.0f - (scrollbar.value - minPos) / (maxPos - minPos));
-            backRect.anchoredPosition = pos2;
+            Vector2 backPos = backRect.anchoredPosition;
+            backPos.x = -(backRect.rect.width - Screen.width) * (1.0f - (scrollbar.value - minPos) / (maxPos - minPos));
+            backRect.anchoredPosition = backPos;
 
         }
     }
@@ -212,7 +212,7 @@ public class ScrollbarEffect : MonoBehaviour {
     {
         if (down)
         {
-            bool vertical = Mathf.Abs(pos.x - startPxy.x) > Mathf.Abs(pos.y - startPxy.y) * 0.8;
+            bool horizontal = Mathf.Abs(pos.x - startPxy.x) > Mathf.Abs(pos.y - startPxy.y) * 0.8;
 
             int last = idx;
 
@@ -222,7 +222,7 @@ public class ScrollbarEffect : MonoBehaviour {
             float dis = scrollbar.value - startPos;
 
             float delta = Time.time - startTime;
-            if (vertical)
+            if (horizontal)
             {
                 if (delta < 0.4f || Math.Abs(dis) >= offset / 3.0f)
                 {
