@@ -60,10 +60,10 @@ public class ScrollbarInertiaEffect : MonoBehaviour {
 
     void Update()
     {
-        Rect srect = RectTransformUtility.PixelAdjustRect(((transform as RectTransform).parent as RectTransform), ((transform as RectTransform).parent as RectTransform).GetComponent<Canvas>());
+        Rect parentRect = RectTransformUtility.PixelAdjustRect(((transform as RectTransform).parent as RectTransform), ((transform as RectTransform).parent as RectTransform).GetComponent<Canvas>());
         scrollRect = RectTransformUtility.PixelAdjustRect(rect, GetComponent<Canvas>());
 
-        minPos = GetScrollbarSize(srect) / (GetScrollbarSize(scrollRect) / 2);
+        minPos = GetScrollbarSize(parentRect) / (GetScrollbarSize(scrollRect) / 2);
 
         Update_Input();
 
@@ -161,9 +161,9 @@ public class ScrollbarInertiaEffect : MonoBehaviour {
                 dis = -max_step;
             }
 
-            float dis2 = Mathf.Abs(offset);
+            float absOffset = Mathf.Abs(offset);
 
-            if (Math.Abs(dis) < mindis || dis2 < 0.0005f || scrollbar.value <= 0 || scrollbar.value >= 1.0f)
+            if (Math.Abs(dis) < mindis || absOffset < 0.0005f || scrollbar.value <= 0 || scrollbar.value >= 1.0f)
             {
                 scrollbar.value = destPos;
                 destPos = float.MaxValue;
