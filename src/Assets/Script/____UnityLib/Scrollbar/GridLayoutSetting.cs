@@ -5,8 +5,8 @@ public class GridLayoutSetting : MonoBehaviour {
 
     void Awake()
     {
-        GridLayoutGroupNew up = GetComponent<GridLayoutGroupNew>();
-        up.OnRefreshItem = OnRefreshItem;
+        GridLayoutGroupNew grid = GetComponent<GridLayoutGroupNew>();
+        grid.OnRefreshItem = OnRefreshItem;
     }
 
     void OnRefreshItem(int idx,RectTransform t)

@@ -98,14 +98,14 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
 
     public void Init()
     {
-        Transform buff = transform.FindChild("[Head]");
-        if (buff != null)
+        Transform headTransform = transform.FindChild("[Head]");
+        if (headTransform != null)
         {
-            head = buff.GetComponent<RectTransform>();
+            head = headTransform.GetComponent<RectTransform>();
         }
-        int flake = transform.childCount;
-        if(head!=null)flake--;
-        childs = new RectTransform[flake];
+        int rowCount = transform.childCount;
+        if(head!=null)rowCount--;
+        childs = new RectTransform[rowCount];
         int hidx = 0;
         for (int i = 0; i < transform.childCount; i++)
         {
@@ -128,7 +128,7 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
         }
         if(heights==null)
         {
-            float[] _heights = new float[flake];
+            float[] _heights = new float[rowCount];
             int hidx2 = 0;
             for (int i = 0; i < transform.childCount; i++)
             {
@@ -145,10 +145,10 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
         {
             RefreshHeight();
         }
-        if (buff != null)
+        if (headTransform != null)
         {
-			buff.SetParent(transform.root,false);
-			buff.SetParent(transform,false);
+			headTransform.SetParent(transform.root,false);
+			headTransform.SetParent(transform,false);
         }
     }
 
@@ -167,8 +167,8 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
         if (head != null)
         {
             pp = pixPos - headHeight;
-            float dword4 = headHeight * 0.5f;
-            head.anchoredPosition = new Vector2(0, pixPos > dword4 ? dword4 : pixPos);
+            float halfHeadHeight = headHeight * 0.5f;
+            head.anchoredPosition = new Vector2(0, pixPos > halfHeadHeight ? halfHeadHeight : pixPos);
         }
         float height = 0;
         for (int i = 0; i < heights.Length; i++)
@@ -194,9 +194,9 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
             {
                 rtf.anchoredPosition = new Vector2(0, pos);
                 pos = pos - (heights[hIdx] + hSpace);
-                Vector2 buff = rtf.sizeDelta;
-                buff.y = heights[hIdx];
-                rtf.sizeDelta = buff;
+                Vector2 size = rtf.sizeDelta;
+                size.y = heights[hIdx];
+                rtf.sizeDelta = size;
                 rtList.Add(hIdx, rtf);
                 hIdx++;
             }
@@ -212,9 +212,9 @@ public class VerticalLayoutScrollbar : MonoBehaviour {
             {
                 rtf.anchoredPosition = new Vector2(0, pos);
                 pos = pos - (heights[hIdx] + hSpace);
-                Vector2 buff = rtf.sizeDelta;
-                buff.y = heights[hIdx];
-                rtf.sizeDelta = buff;
+                Vector2 size = rtf.sizeDelta;
+                size.y = heights[hIdx];
+                rtf.sizeDelta = size;
                 rtList.Add(hIdx, rtf);
                 hIdx++;
             }
