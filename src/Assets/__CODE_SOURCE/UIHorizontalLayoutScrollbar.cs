@@ -6,15 +6,15 @@ public class HorizontalLayoutScrollbar : MonoBehaviour
 {
     class HLS_InertiaEffect : InertiaEffect
     {
-        public HorizontalLayoutScrollbar vls;
+        public HorizontalLayoutScrollbar hls;
         protected override float GetPixPos()
         {
-            return vls.PixPos;
+            return hls.PixPos;
         }
 
         protected override void SetPixPos(float pos)
         {
-            vls.PixPos = pos;
+            hls.PixPos = pos;
         }
     }
     HLS_InertiaEffect myInertiaEffect;
@@ -63,7 +63,7 @@ public class HorizontalLayoutScrollbar : MonoBehaviour
     {
         myInertiaEffect = base.gameObject.AddComponent<HLS_InertiaEffect>();
         myInertiaEffect.directon = InertiaEffect.Direction.HorizontalOnly;
-        myInertiaEffect.vls = this;
+        myInertiaEffect.hls = this;
     }
 
     void Start()
