@@ -11,10 +11,10 @@ public class ScrollbarAutoSize : MonoBehaviour {
         Scrollbar scrollbar = GetComponent<Scrollbar>();
 
         // 计算有效item数量
-        int num = 0;
+        int activeCount = 0;
         for (int i = 0; scrollbar.handleRect != null && i < scrollbar.handleRect.childCount; i++)
         {
-            num += scrollbar.handleRect.GetChild(i).gameObject.activeInHierarchy ? 1 : 0;
+            activeCount += scrollbar.handleRect.GetChild(i).gameObject.activeInHierarchy ? 1 : 0;
         }
 
 
@@ -29,13 +29,13 @@ public class ScrollbarAutoSize : MonoBehaviour {
             if (layout != null)
             {
                 int perLineNum = Math.Max(1, (int)(rect.width / layout.cellSize.x));
-                int lineNum = num / perLineNum + ((num % perLineNum) > 0 ? 1 : 0);
+                int lineNum = activeCount / perLineNum + ((activeCount % perLineNum) > 0 ? 1 : 0);
                 length = (layout.cellSize.y + layout.spacing.y) * lineNum
                     + layout.padding.top + layout.padding.bottom;
             }
             else if (verticalLayout != null)
             {
-                length = num * (verticalLayout.spacing + cellSize.y)
+                length = activeCount * (verticalLayout.spacing + cellSize.y)
                     + verticalLayout.padding.top + verticalLayout.padding.bottom;
             }
             else
@@ -43,12 +43,12 @@ public class ScrollbarAutoSize : MonoBehaviour {
                 throw new Exception("无效的 LayoutGroup");
             }
 
-            RectTransform rect2 = GetComponent<RectTransform>();
+            RectTransform selfRect = GetComponent<RectTransform>();
 
-            Vector2 tempSize = rect2.sizeDelta;
+            Vector2 tempSize = selfRect.sizeDelta;
             // 计算需要设置的size
             tempSize.y = length * 2;
-            rect2.sizeDelta = tempSize;
+            selfRect.sizeDelta = tempSize;
         }
     }
 }
