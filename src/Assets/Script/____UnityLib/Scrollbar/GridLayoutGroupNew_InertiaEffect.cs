@@ -176,12 +176,12 @@ public class GridLayoutGroupNew_InertiaEffect : MonoBehaviour, IBeginDragHandler
         if (down)
         {
             down = false;
-            float speed = point.y - startPoint.y;
-            if (speed == 0) return;
+            float dis = point.y - startPoint.y;
+            if (dis == 0) return;
             float usetime = Time.time - startTime;
             if (usetime < 0.4f)
             {
-                destPos = grid.PixPos + speed / usetime * this.speed;
+                destPos = grid.PixPos + dis / usetime * this.speed;
             }
             else
             {
