@@ -5,7 +5,6 @@ namespace xmlSets
 {
     public class IMSetItemExBase
     {
-        static Dictionary<string, int> cf;
         public string guid;
         public int mtime;
         public int atime;

@@ -12,8 +12,6 @@ public class IMCfgBase
     public string tag;
     public bool finish = false;
 
-    static Dictionary<string , int> ce;
-
     public virtual IMConfigType GetConfigType(){
         return IMConfigType.Max;
     }
