@@ -46,7 +46,7 @@ public class PhoneNumberMemory : MonoBehaviour {
 			a.SetActive (true);
 			a.transform.SetParent (handle, false);
 			
-			PhoneNumberMemoryItem b = a.AddComponent<PhoneNumberMemoryItem> ();
+			a.AddComponent<PhoneNumberMemoryItem> ();
 		}
 
 		grid.MaxItemCount = PhoneNumberMain.Self.difficulty;

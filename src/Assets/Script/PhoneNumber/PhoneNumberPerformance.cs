@@ -41,7 +41,7 @@ public class PhoneNumberPerformance : MonoBehaviour {
 			a.SetActive (true);
 			a.transform.SetParent (handle, false);
 			
-			PhoneNumberPerformanceItem b = a.AddComponent<PhoneNumberPerformanceItem> ();
+			a.AddComponent<PhoneNumberPerformanceItem> ();
 		}
 
 		Items = handle.GetComponentsInChildren<PhoneNumberPerformanceItem> ();

@@ -92,7 +92,7 @@ public class ClassicsAnswer : MonoBehaviour
             GameObject go = GameObject.Instantiate(itemTmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle, false);
-            ClassicsAnswerItem item = go.AddComponent<ClassicsAnswerItem>();
+            go.AddComponent<ClassicsAnswerItem>();
         }
         items = handle.GetComponentsInChildren<ClassicsAnswerItem>();
 

@@ -46,7 +46,7 @@ public class ClassicsPerformance : MonoBehaviour
             GameObject go = GameObject.Instantiate(itemTmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle, false);
-            ClassicsPerformanceItem item = go.AddComponent<ClassicsPerformanceItem>();
+            go.AddComponent<ClassicsPerformanceItem>();
         }
         Items = handle.GetComponentsInChildren<ClassicsPerformanceItem>();
 

@@ -444,7 +444,6 @@ public class IntellModuleConfig
 
         XmlNodeList generalList = xmlDoc.SelectNodes("Route/General");
         if(generalList.Count == 1){
-            XmlNode node = generalList[0];
             string[] cs = generalList[0].Attributes["colors"].Value.Split('|');
             imCfgGeneral.colors = new Color[cs.Length];
             for(int j=0; j<cs.Length; j++){

@@ -82,7 +82,7 @@ public class IMNMMemory : MonoBehaviour
             GameObject obj = UnityEngine.Object.Instantiate(itemTmp.gameObject);
             obj.SetActive(true);
             obj.transform.SetParent(handle, false);
-            IMNMItemI item = obj.AddComponent<IMNMItemI>();
+            obj.AddComponent<IMNMItemI>();
         }
 
         grid.MaxItemCount = IMNMMain.Self.maxGroupCount;

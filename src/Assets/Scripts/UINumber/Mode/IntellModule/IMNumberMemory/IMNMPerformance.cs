@@ -42,7 +42,7 @@ public class IMNMPerformance : MonoBehaviour
             var go = Instantiate(itemTmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle, false);
-            var tmp = go.AddComponent<IMNMItemIII>();
+            go.AddComponent<IMNMItemIII>();
         }
         Items = handle.GetComponentsInChildren<IMNMItemIII>();
         grid.MaxItemCount = IMNMMain.Self.maxGroupCount;

@@ -112,7 +112,7 @@ public class PhoneNumberAnswer : MonoBehaviour
             var go = Instantiate(itemTmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle, false);
-            var tmp = go.AddComponent<PhoneNumberAnswerItem>();
+            go.AddComponent<PhoneNumberAnswerItem>();
         }
         items = handle.GetComponentsInChildren<PhoneNumberAnswerItem>();
         grid.MaxItemCount = PhoneNumberMain.Self.difficulty;

@@ -48,7 +48,7 @@ public class UIPIPerformance : MonoBehaviour
             var go = Instantiate(itemTmp.gameObject);
             go.SetActive(true);
             go.transform.SetParent(handle,false);
-            var tmp = go.AddComponent<UIPIItemII>();
+            go.AddComponent<UIPIItemII>();
         }
         Items = handle.GetComponentsInChildren<UIPIItemII>();
         grid.MaxItemCount = diffculty;

@@ -81,7 +81,7 @@ public class UIPMMemoryContent : MonoBehaviour
 			go.SetActive(true);
 			go.transform.SetParent(handle, false);
 
-			UIPMItemI item = go.AddComponent<UIPMItemI>();
+			go.AddComponent<UIPMItemI>();
 		}
 
 		Items.AddRange(handle.GetComponentsInChildren<UIPMItemI>());
@@ -311,7 +311,7 @@ public class UIPMPerformance : MonoBehaviour
 			go.SetActive(true);
 			go.transform.SetParent(handle, false);
 
-			UIPMItemIII item = go.AddComponent<UIPMItemIII>();
+			go.AddComponent<UIPMItemIII>();
 		}
 	}
 
@@ -644,7 +644,7 @@ public class PositionAnswer : MonoBehaviour
 			go.transform.SetParent(handle, false);
 			go.transform.position = Vector3.zero;
 
-			PositionAnswerItem item = go.AddComponent<PositionAnswerItem>();
+			go.AddComponent<PositionAnswerItem>();
 		}
 
 		items = handle.GetComponentsInChildren<PositionAnswerItem>();
