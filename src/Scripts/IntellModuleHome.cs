@@ -267,7 +267,7 @@ public class IntellModuleHome : MonoBehaviour
             int itemCount = xItemCount * yItemCount;
             for (int i = 0; i < itemCount; i++)
             {
-                var go = GameObject.Instantiate(itemTmp.gameObject) as GameObject;
+                var go = GameObject.Instantiate(itemTmp.gameObject);
                 go.SetActive(true);
                 go.transform.SetParent(Handle, false);
                 go.transform.position = Vector3.zero;
@@ -293,7 +293,7 @@ public class IntellModuleHome : MonoBehaviour
             curHandleChilds.Clear();
             for (int i = 0, c = 1; i < c; i++)
             {
-                var go = GameObject.Instantiate(introTemp.gameObject) as GameObject;
+                var go = GameObject.Instantiate(introTemp.gameObject);
                 go.SetActive(true);
                 go.transform.SetParent(Handle, false);
                 go.transform.position = Vector3.zero;

@@ -88,7 +88,7 @@ public class PhoneNumberPerformance : MonoBehaviour {
 			string tm = PhoneNumberMain.Self.memTime;
 			string tmMore = string.Empty;
 			if (p.mtime != 0) {
-				int tSpan = Convert.ToInt32(p.mtime) - GUFunc.TimeToSecond(tm);
+				int tSpan = p.mtime - GUFunc.TimeToSecond(tm);
 				if (tSpan < 0) {
 					tmMore = "-" + GUFunc.SecondToTime(-tSpan);
 				} else {
@@ -99,7 +99,7 @@ public class PhoneNumberPerformance : MonoBehaviour {
 			string ta = PhoneNumberMain.Self.ansTime;
 			string taMore = string.Empty;
 			if (p.atime != 0) {
-				int tSpan = Convert.ToInt32(p.atime) - GUFunc.TimeToSecond(ta);
+				int tSpan = p.atime - GUFunc.TimeToSecond(ta);
 				if (tSpan < 0) {
 					taMore = "-" + GUFunc.SecondToTime(-tSpan);
 				} else {

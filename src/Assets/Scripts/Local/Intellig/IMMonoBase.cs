@@ -8,7 +8,7 @@ public class IMMonoBase : MonoBehaviour
 
     void Start()
     {
-        GUFunc.ChangeFontSize(base.gameObject);
+        GUFunc.ChangeFontSize(gameObject);
     }
 
     public virtual void Enter(IMCfgLine l, IMCfgBase c)

@@ -98,7 +98,7 @@ public class IMNMAnswer : MonoBehaviour
         grid = handle.gameObject.AddComponent<GridLayoutGroupNew>();
         grid.spacing = new Vector2(0, 1);
         grid.cellSize = new Vector2(Screen.width, (int)(Screen.height * 0.9f * 0.7f) / 6);
-        grid.OnRefreshItem = new System.Action<int, RectTransform>(OnRefreshItem);
+        grid.OnRefreshItem = OnRefreshItem;
 
         itemTmp = handle.FindChild("ITem");
         itemTmp.gameObject.SetActive(false);

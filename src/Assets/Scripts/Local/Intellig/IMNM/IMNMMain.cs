@@ -62,13 +62,13 @@ public class IMNMMain : IMMonoBase
 
     void OnReturn()
     {
-        base.gameObject.SetActive(false);
+        gameObject.SetActive(false);
         IntellModuleHome.Self.OnChlidReturn();
     }
 
     public override void Enter(IMCfgLine l, IMCfgBase c)
     {
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
 
         line = l;
         cfg = c as IMCfgNumbersMemory;

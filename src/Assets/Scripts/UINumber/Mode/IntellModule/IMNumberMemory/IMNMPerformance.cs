@@ -80,7 +80,7 @@ public class IMNMPerformance : MonoBehaviour
         if (null != line)
         {
             var t_item = line.Get(IMNMMain.Self.difficulty.ToString()) as IMNMItemEx;
-            int lastRightCount = System.Convert.ToInt32(t_item.right);
+            int lastRightCount = t_item.right;
 
             // 匹配率
             float curRightPercent =((float)rightCount / (float)totalCount) * 100;
@@ -99,7 +99,7 @@ public class IMNMPerformance : MonoBehaviour
             string strMemTip = string.Empty;
             if (t_item.mtime != 0)
             {
-                int temp = System.Convert.ToInt32(t_item.mtime) - GUFunc.TimeToSecond(memTime);
+                int temp = t_item.mtime - GUFunc.TimeToSecond(memTime);
                 if (temp < 0)
                 {
                     strMemTip = '-' + GUFunc.SecondToTime(-temp);
@@ -115,7 +115,7 @@ public class IMNMPerformance : MonoBehaviour
             string strAnsTip = string.Empty;
             if (t_item.atime != 0)
             {
-                int temp = System.Convert.ToInt32(t_item.atime) - GUFunc.TimeToSecond(ansTime);
+                int temp = t_item.atime - GUFunc.TimeToSecond(ansTime);
                 if (temp < 0)
                 {
                     strAnsTip = '-' + GUFunc.SecondToTime(-temp);
@@ -136,7 +136,7 @@ public class IMNMPerformance : MonoBehaviour
 
             // 通关
             if (rightCount >= IMNMMain.Self.cfg.need)
-                global::xmlSets.IntellModuleSets.Set(IMNMMain.Self.cfg.guid,1);
+                xmlSets.IntellModuleSets.Set(IMNMMain.Self.cfg.guid,1);
 
 
 
