@@ -22,11 +22,11 @@ namespace xmlSets
 
         public static IMSetModule NewString(string name)
         {
-            IMSetModule setitem = new IMSetModule();
-            setitem.Name = name;
-            setitem.PathName = string.Format("{0}/{1}.xml.bytes", Application.persistentDataPath, setitem.Name);
-            setitem.Load();
-            return setitem;
+            IMSetModule setModule = new IMSetModule();
+            setModule.Name = name;
+            setModule.PathName = string.Format("{0}/{1}.xml.bytes", Application.persistentDataPath, setModule.Name);
+            setModule.Load();
+            return setModule;
         }
 
         public IMSetItemExBase Get(string guid)
@@ -57,11 +57,11 @@ namespace xmlSets
                 return;
             }
 
-            XmlDocument xmlDelasset = new XmlDocument();
-            xmlDelasset.LoadXml(contents);
+            XmlDocument xmlDoc = new XmlDocument();
+            xmlDoc.LoadXml(contents);
 
             
-            XmlNodeList xmlNodeLists = xmlDelasset.SelectNodes("Sets/Items");
+            XmlNodeList xmlNodeLists = xmlDoc.SelectNodes("Sets/Items");
             if (xmlNodeLists.Count == 1)
             {
                 XmlNodeList xmlNodeList = xmlNodeLists[0].ChildNodes;
@@ -93,24 +93,24 @@ namespace xmlSets
             XmlDeclaration xmlDeclaration = xmlDoc.CreateXmlDeclaration("1.0", null, null);
             xmlDeclaration.Encoding = "UTF-8";       
        
-            XmlElement assetInfoSet = xmlDoc.CreateElement("Sets");
-            xmlDoc.AppendChild(assetInfoSet);
+            XmlElement nodeSets = xmlDoc.CreateElement("Sets");
+            xmlDoc.AppendChild(nodeSets);
 
-            XmlElement xmlSet = xmlDoc.CreateElement("Items");
-            assetInfoSet.AppendChild(xmlSet);
+            XmlElement nodeItems = xmlDoc.CreateElement("Items");
+            nodeSets.AppendChild(nodeItems);
 
 
             foreach (var item in dicItems.Values)
             {
-                XmlElement assetFileList = xmlDoc.CreateElement("Item");
-                xmlSet.AppendChild(assetFileList);
+                XmlElement nodeItem = xmlDoc.CreateElement("Item");
+                nodeItems.AppendChild(nodeItem);
 
-                assetFileList.SetAttribute("guid", item.guid);
-                assetFileList.SetAttribute("right", item.right.ToString());
-                assetFileList.SetAttribute("mtime", item.mtime.ToString());
-                assetFileList.SetAttribute("atime", item.atime.ToString());
-                assetFileList.SetAttribute("alltime", item.alltime.ToString());
-                assetFileList.SetAttribute("times", item.times.ToString());
+                nodeItem.SetAttribute("guid", item.guid);
+                nodeItem.SetAttribute("right", item.right.ToString());
+                nodeItem.SetAttribute("mtime", item.mtime.ToString());
+                nodeItem.SetAttribute("atime", item.atime.ToString());
+                nodeItem.SetAttribute("alltime", item.alltime.ToString());
+                nodeItem.SetAttribute("times", item.times.ToString());
 
                 item.Save();
             }

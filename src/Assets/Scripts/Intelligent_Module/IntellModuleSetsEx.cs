@@ -16,19 +16,19 @@ namespace xmlSets
         
         public static void Load()
         {
-            foreach (var assetmodel in IntellModuleConfig.dicIMMaps.Keys)
+            foreach (var mapGuid in IntellModuleConfig.dicIMMaps.Keys)
             {
-                var setitm = IMSetModule.NewString(assetmodel);
-                if (setitm == null)
+                var setModule = IMSetModule.NewString(mapGuid);
+                if (setModule == null)
                     continue;
 
-                if (dicSetModules.ContainsKey(assetmodel))
+                if (dicSetModules.ContainsKey(mapGuid))
                 {
-                    Debug.LogError(assetmodel + ",发生重复了,忽略");
+                    Debug.LogError(mapGuid + ",发生重复了,忽略");
                     continue;
                 }
 
-                dicSetModules.Add(assetmodel, setitm);
+                dicSetModules.Add(mapGuid, setModule);
             }
         }
     }
