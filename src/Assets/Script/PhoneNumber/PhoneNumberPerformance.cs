@@ -63,32 +63,32 @@ public class PhoneNumberPerformance : MonoBehaviour {
 	}
 
 	void Result(){
-		int t = 0;
+		int rightCount = 0;
 		int all = PhoneNumberMain.Self.difficulty;
 		for (int i = 0; i < PhoneNumberMain.Self.difficulty; i++) {
 			if (PhoneNumberMain.Self.memContent [i] == PhoneNumberMain.Self.ansContent [i]) {
-				t = t + 1;
+				rightCount = rightCount + 1;
 			}
 		}
 
 
-		xmlSets.IMSetModule m = IntellModuleHome.GetCurModule();
-		if (m != null) {
-			xmlSets.IMPhoneNumberItemEx p = m.Get(PhoneNumberMain.Self.difficulty.ToString()) as xmlSets.IMPhoneNumberItemEx;
-			int right = p.right;
-			float tp = (float)t / (float)all * 100;
+		xmlSets.IMSetModule setModule = IntellModuleHome.GetCurModule();
+		if (setModule != null) {
+			xmlSets.IMPhoneNumberItemEx setItem = setModule.Get(PhoneNumberMain.Self.difficulty.ToString()) as xmlSets.IMPhoneNumberItemEx;
+			int right = setItem.right;
+			float tp = (float)rightCount / (float)all * 100;
 			string addr = GUFunc.GetFloatDotCount(tp, 2);
 			
 			string addrMore = string.Empty;
 			if (right != -1) {
-				float tpMore = (float)(t - right) / (float)all * 100;
+				float tpMore = (float)(rightCount - right) / (float)all * 100;
 				addrMore = GUFunc.GetFloatDotCount(tpMore, 2) + "%";
 			}
 			
 			string tm = PhoneNumberMain.Self.memTime;
 			string tmMore = string.Empty;
-			if (p.mtime != 0) {
-				int tSpan = p.mtime - GUFunc.TimeToSecond(tm);
+			if (setItem.mtime != 0) {
+				int tSpan = setItem.mtime - GUFunc.TimeToSecond(tm);
 				if (tSpan < 0) {
 					tmMore = "-" + GUFunc.SecondToTime(-tSpan);
 				} else {
@@ -98,8 +98,8 @@ public class PhoneNumberPerformance : MonoBehaviour {
 			
 			string ta = PhoneNumberMain.Self.ansTime;
 			string taMore = string.Empty;
-			if (p.atime != 0) {
-				int tSpan = p.atime - GUFunc.TimeToSecond(ta);
+			if (setItem.atime != 0) {
+				int tSpan = setItem.atime - GUFunc.TimeToSecond(ta);
 				if (tSpan < 0) {
 					taMore = "-" + GUFunc.SecondToTime(-tSpan);
 				} else {
@@ -107,14 +107,14 @@ public class PhoneNumberPerformance : MonoBehaviour {
 				}
 			}
 			
-			p.right = t;
-			p.mtime = GUFunc.TimeToSecond (tm);
-			p.atime = GUFunc.TimeToSecond (ta);
-			p.alltime += GUFunc.TimeToSecond (ta);
-			p.times += GUFunc.TimeToSecond (tm);
-			m.IsDirty = true;
+			setItem.right = rightCount;
+			setItem.mtime = GUFunc.TimeToSecond (tm);
+			setItem.atime = GUFunc.TimeToSecond (ta);
+			setItem.alltime += GUFunc.TimeToSecond (ta);
+			setItem.times += GUFunc.TimeToSecond (tm);
+			setModule.IsDirty = true;
 
-			if (t >= PhoneNumberMain.Self.cfg.need) {
+			if (rightCount >= PhoneNumberMain.Self.cfg.need) {
 				xmlSets.IntellModuleSets.Set(PhoneNumberMain.Self.cfg.guid , 1.0f);
 			}
 			

@@ -54,7 +54,7 @@ public class IMHtmlView : IMMonoBase
             uniWebView = null;
         }
         uniWebView = transform.FindChild("Html").gameObject.AddComponent<UniWebView>(); //向场景中添加UniWebView控件 
-        uniWebView.OnReceivedMessage += (UniWebView z, UniWebViewMessage message) =>
+        uniWebView.OnReceivedMessage += (UniWebView webView, UniWebViewMessage message) =>
         {
         }; //添加回调方法 
         uniWebView.OnLoadComplete += (UniWebView _webView, bool success, string errorMessage) =>

@@ -138,7 +138,7 @@ public class IMKnowCodes : IMMonoBase
 
         List<int> maybe = new List<int>();
         for (int i = 0; i < codes.Length; i++) { maybe.Add(i); }
-        int correct = UnityEngine.Random.Range(0, 6);
+        int correct = UnityEngine.Random.Range(0, answers.Length);
 
         maybe.RemoveAt(question);
         for (int i = 0; i < answers.Length; i++)

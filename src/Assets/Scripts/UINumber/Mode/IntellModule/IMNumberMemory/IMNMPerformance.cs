@@ -76,10 +76,10 @@ public class IMNMPerformance : MonoBehaviour
             }
         }
 
-        var line = IntellModuleHome.GetCurModule();
-        if (null != line)
+        var setModule = IntellModuleHome.GetCurModule();
+        if (null != setModule)
         {
-            var t_item = line.Get(IMNMMain.Self.difficulty.ToString()) as IMNMItemEx;
+            var t_item = setModule.Get(IMNMMain.Self.difficulty.ToString()) as IMNMItemEx;
             int lastRightCount = t_item.right;
 
             // 匹配率
@@ -132,7 +132,7 @@ public class IMNMPerformance : MonoBehaviour
             t_item.atime = GUFunc.TimeToSecond(ansTime);
             t_item.alltime += GUFunc.TimeToSecond(ansTime);
             t_item.times += GUFunc.TimeToSecond(memTime);
-            line.IsDirty = true;
+            setModule.IsDirty = true;
 
             // 通关
             if (rightCount >= IMNMMain.Self.cfg.need)

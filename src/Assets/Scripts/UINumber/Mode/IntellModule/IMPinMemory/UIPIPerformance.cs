@@ -85,14 +85,14 @@ public class UIPIPerformance : MonoBehaviour
             if (a == b)
                 cnt++;
         }
-        var line = IntellModuleHome.GetCurModule();
-        if (null == line)
+        var setModule = IntellModuleHome.GetCurModule();
+        if (null == setModule)
         {
             return;
         }
 
         string strDif = question.Length.ToString();
-        var t_item = line.Get(strDif) as IMPIItemEx;
+        var t_item = setModule.Get(strDif) as IMPIItemEx;
         // 正确率
         float curRightPercent = ((float)cnt / (float)question.Length) * 100;
         string strRightPercent = GUFunc.GetFloatDotCount(curRightPercent, 2);
@@ -135,7 +135,7 @@ public class UIPIPerformance : MonoBehaviour
         t_item.atime = curtime;
         t_item.alltime += t_item.atime;
         t_item.times++;
-        line.IsDirty = true;
+        setModule.IsDirty = true;
         if (cnt >= UIPIMain.Self.cfg.need)
             IntellModuleSets.Set(UIPIMain.Self.cfg.guid, 1.0f);
 

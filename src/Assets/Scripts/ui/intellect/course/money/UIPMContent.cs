@@ -42,9 +42,9 @@ public class UIPMMemoryContent : MonoBehaviour
 		itemTmp = handle.FindChild("tmp");
 		itemTmp.gameObject.SetActive(false);
 
-		Transform tMemory = transform.FindChild("Menu");
-		timeTicks = tMemory.FindChild("time").FindChild("Text").GetComponent<Text>();
-		tMemory.FindChild("OK").GetComponent<Button>().onClick.AddListener(OnClick_OK);
+		Transform menu = transform.FindChild("Menu");
+		timeTicks = menu.FindChild("time").FindChild("Text").GetComponent<Text>();
+		menu.FindChild("OK").GetComponent<Button>().onClick.AddListener(OnClick_OK);
 
 		Transform tSelections = transform.FindChild("Selections");
 		for (int i = 1; i <= UIPMMain.maxPokerNumbers; i++)
@@ -89,8 +89,8 @@ public class UIPMMemoryContent : MonoBehaviour
 
 	void Update()
 	{
-		int timeTicks = (int)(Time.time - startTime);
-		this.timeTicks.text = GUFunc.SecondToTime(timeTicks);
+		int sec = (int)(Time.time - startTime);
+		timeTicks.text = GUFunc.SecondToTime(sec);
 	}
 
 	void OnClick_OK()
@@ -411,14 +411,14 @@ public class UIPMPerformance : MonoBehaviour
 		IMPMItemEx item = im.Get(UIPMMain.Self.difficulty.ToString()) as IMPMItemEx;
 
 		int all = right + error;
-		int lastTime = item.right;
+		int lastRight = item.right;
 		float ratio = (float)right / (float)all * 100;
 
 		string per = GUFunc.GetFloatDotCount(ratio, 2);
 		string addtion = string.Empty;
-		if (lastTime != -1)
+		if (lastRight != -1)
 		{
-			float addtion_ = (float)(right - lastTime) / (float)all * 100;
+			float addtion_ = (float)(right - lastRight) / (float)all * 100;
 			addtion = GUFunc.GetFloatDotCount(addtion_, 2) + "%";
 		}
 
@@ -586,9 +586,9 @@ public class PositionAnswer : MonoBehaviour
 			ansSelected[i] = tpanel.FindChild("ITem" + i).FindChild("Name").GetComponent<Text>();
 		}
 
-		Transform tMemory = transform.FindChild("Menu");
-		timeTicks = tMemory.FindChild("time").FindChild("Text").GetComponent<Text>();
-		tMemory.FindChild("OK").GetComponent<Button>().onClick.AddListener(OnClick_OK);
+		Transform menu = transform.FindChild("Menu");
+		timeTicks = menu.FindChild("time").FindChild("Text").GetComponent<Text>();
+		menu.FindChild("OK").GetComponent<Button>().onClick.AddListener(OnClick_OK);
 	}
 
 
@@ -658,8 +658,8 @@ public class PositionAnswer : MonoBehaviour
 
 	void Update()
 	{
-		int timeTicks = (int)(Time.time - startTime);
-		this.timeTicks.text = GUFunc.SecondToTime(timeTicks);
+		int sec = (int)(Time.time - startTime);
+		timeTicks.text = GUFunc.SecondToTime(sec);
 	}
 
 	void OnClick_OK()
