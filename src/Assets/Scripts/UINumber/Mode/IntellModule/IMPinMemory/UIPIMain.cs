@@ -9,8 +9,8 @@ public class UIPIMain : IMMonoBase
 
     private static UIPIMain _This;
 
-    private UIPIAnswerContent pmAnswerContent;
-    private UIPIPerformance pmPerformance;
+    private UIPIAnswerContent answerContent;
+    private UIPIPerformance performance;
     public IMCfgPIMemory cfg;
     #endregion
     #region 接口
@@ -34,14 +34,13 @@ public class UIPIMain : IMMonoBase
     #region 回调
     void Awake()
     {
-        pmAnswerContent = transform.FindChild("AnswerContent").gameObject.AddComponent<UIPIAnswerContent>();
-        pmPerformance = transform.FindChild("Performance").gameObject.AddComponent<UIPIPerformance>();
+        answerContent = transform.FindChild("AnswerContent").gameObject.AddComponent<UIPIAnswerContent>();
+        performance = transform.FindChild("Performance").gameObject.AddComponent<UIPIPerformance>();
 
-        pmAnswerContent.gameObject.SetActive(false);
-        pmPerformance.gameObject.SetActive(false);
+        answerContent.gameObject.SetActive(false);
+        performance.gameObject.SetActive(false);
 
-        Button bctn_return = transform.FindChild("Head").FindChild("Close").GetComponent<Button>();
-        bctn_return.onClick.AddListener(OnReturn);
+        transform.FindChild("Head").FindChild("Close").GetComponent<Button>().onClick.AddListener(OnReturn);
     }
 
     #endregion
@@ -49,16 +48,16 @@ public class UIPIMain : IMMonoBase
     
     public void EnterAnswerContent()
     {
-        pmAnswerContent.Enter(difficulty);
+        answerContent.Enter(difficulty);
 
-        pmPerformance.gameObject.SetActive(false);
+        performance.gameObject.SetActive(false);
     }
 
     public void EnterPerformance(string q,string a,string t)
     {
-        pmPerformance.Enter(q, a, t);
+        performance.Enter(q, a, t);
 
-        pmAnswerContent.gameObject.SetActive(false);
+        answerContent.gameObject.SetActive(false);
     }
     void OnReturn()
     {
