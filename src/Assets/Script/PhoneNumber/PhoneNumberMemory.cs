@@ -42,11 +42,11 @@ public class PhoneNumberMemory : MonoBehaviour {
 		int height = (int)(rect.size.y / grid.cellSize.y) + 2;
 		int numberCount = width * height;
 		for (int i = 0; i < numberCount; i++) {
-			GameObject a = GameObject.Instantiate (itemTmp.gameObject);
-			a.SetActive (true);
-			a.transform.SetParent (handle, false);
+			GameObject go = GameObject.Instantiate (itemTmp.gameObject);
+			go.SetActive (true);
+			go.transform.SetParent (handle, false);
 			
-			a.AddComponent<PhoneNumberMemoryItem> ();
+			go.AddComponent<PhoneNumberMemoryItem> ();
 		}
 
 		grid.MaxItemCount = PhoneNumberMain.Self.difficulty;
@@ -64,8 +64,8 @@ public class PhoneNumberMemory : MonoBehaviour {
 		if (index >= PhoneNumberMain.Self.difficulty) {
 			return;
 		}
-		PhoneNumberMemoryItem g = t.GetComponent<PhoneNumberMemoryItem> ();
-		g.Enter(index , PhoneNumberMain.Self.memContent[index]);
+		PhoneNumberMemoryItem item = t.GetComponent<PhoneNumberMemoryItem> ();
+		item.Enter(index , PhoneNumberMain.Self.memContent[index]);
 	}
 
 	void OnClick_OK(){

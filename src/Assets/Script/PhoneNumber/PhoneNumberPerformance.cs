@@ -37,11 +37,11 @@ public class PhoneNumberPerformance : MonoBehaviour {
 		int height = (int)(rect.size.y / grid.cellSize.y) + 2;
 		int numberCount = width * height;
 		for (int i = 0; i < numberCount; i++) {
-			GameObject a = GameObject.Instantiate (itemTmp.gameObject);
-			a.SetActive (true);
-			a.transform.SetParent (handle, false);
+			GameObject go = GameObject.Instantiate (itemTmp.gameObject);
+			go.SetActive (true);
+			go.transform.SetParent (handle, false);
 			
-			a.AddComponent<PhoneNumberPerformanceItem> ();
+			go.AddComponent<PhoneNumberPerformanceItem> ();
 		}
 
 		Items = handle.GetComponentsInChildren<PhoneNumberPerformanceItem> ();
@@ -51,8 +51,8 @@ public class PhoneNumberPerformance : MonoBehaviour {
 
 	void OnRefreshItem(int index, RectTransform t)
 	{
-		PhoneNumberPerformanceItem g = t.GetComponent<PhoneNumberPerformanceItem> ();
-		g.Enter (index);
+		PhoneNumberPerformanceItem item = t.GetComponent<PhoneNumberPerformanceItem> ();
+		item.Enter (index);
 	}
 
 	void InitGroup()

@@ -115,13 +115,13 @@ public class UIPMAnswerContent : MonoBehaviour {
 		int height = (int)(rect.size.y / (grid.cellSize.y + grid.spacing.y)) + 2;
 		int numberCount = width * height;
 		for (int i = 0; i < numberCount; i++) {
-			GameObject a = GameObject.Instantiate (itemTmp.gameObject);
-			a.SetActive (true);
-			a.transform.SetParent (handle, false);
+			GameObject go = GameObject.Instantiate (itemTmp.gameObject);
+			go.SetActive (true);
+			go.transform.SetParent (handle, false);
 
-			UIPMItemII c = a.AddComponent<UIPMItemII> ();
+			UIPMItemII item = go.AddComponent<UIPMItemII> ();
 			if (i == 0) {
-				c.bg.color = Color.green;
+				item.bg.color = Color.green;
 			}
 		}
 
