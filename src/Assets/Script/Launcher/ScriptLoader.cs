@@ -24,11 +24,9 @@ public class ScriptLoader : MonoBehaviour {
 	// Load dll from assetbundle(dll is compiled from cs script,and not to be impoted into the unity scene(visible object))
 	void LoadScene()
 	{
-		GameObject obj = gameObject;
-		
 		Assembly asm = Assembly.Load(dll.bytes);
 		Type t =  asm.GetType("AppMain");
-		obj.AddComponent(t);
+		gameObject.AddComponent(t);
 	}
 	
 	
