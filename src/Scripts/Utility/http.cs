@@ -188,8 +188,7 @@ namespace PRIBETRO.DraviRia
                         this.state = 2;
                         string _url = url + "upload.php?lhash=" + hash + "&length=" + data.Length;
                         Debug.Log("begintask:" + _url);
-                        WWW www = new WWW(_url, data);
-                        this.www = www;
+                        this.www = new WWW(_url, data);
                         return false;
                     }
                     else if (state == 2)
