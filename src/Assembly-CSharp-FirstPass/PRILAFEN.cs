@@ -52,7 +52,7 @@ public class MainIconList : MonoBehaviour
         int screenWidth = Screen.width - edgeWidth * 2;
         int xCount = 5;
 
-        int xWidth = (int)screenWidth / xCount;
+        int xWidth = screenWidth / xCount;
         int heigth = (int)GetComponent<RectTransform> ().rect.height;
 
         int borderX = (xWidth) / 2;
@@ -81,10 +81,10 @@ public class PlanList : MonoBehaviour {
     {
         IconList[] iconLists = GetComponentsInChildren<IconList> ();
 
-        RectTransform rt1 = transform.parent.GetComponent<RectTransform> ();
-        Vector2 size = rt1.sizeDelta;
+        RectTransform parentRt = transform.parent.GetComponent<RectTransform> ();
+        Vector2 size = parentRt.sizeDelta;
         size.x = iconLists.Length * Screen.width * 2;
-        rt1.sizeDelta = size;
+        parentRt.sizeDelta = size;
 
         for (int i = 0; i < iconLists.Length; i++) {
             IconList iconList = iconLists [i];
@@ -130,14 +130,14 @@ public class ResourceManager : MonoBehaviour {
         public Dictionary<string, FileInfo> files = new Dictionary<string, FileInfo>();
 
         public FileState CheckFileState(string name) {
-            FileInfo filel;
-            if (!files.TryGetValue(name, out filel))
+            FileInfo fileInfo;
+            if (!files.TryGetValue(name, out fileInfo))
                 return FileState.Invalid;
 
-            if (filel.fileState == FileState.Unknow)
-                filel.fileState = IFileInfo.Exists(filel.path, filel.md5) ? FileState.Local : FileState.Server;
+            if (fileInfo.fileState == FileState.Unknow)
+                fileInfo.fileState = IFileInfo.Exists(fileInfo.path, fileInfo.md5) ? FileState.Local : FileState.Server;
 
-            return filel.fileState;
+            return fileInfo.fileState;
         }
     }
 
@@ -317,17 +317,17 @@ public class Texture2DManager : MonoBehaviour
     Texture2D CacheToTexture2D(string name, Texture2D tex)
     {
         lock(caches_lock) {
-            CacheTexture2D tex2;
+            CacheTexture2D cache;
 
-            if (!caches.TryGetValue (name, out tex2)) {
-                tex2 = new CacheTexture2D (name);
-                caches.Add (name, tex2);
+            if (!caches.TryGetValue (name, out cache)) {
+                cache = new CacheTexture2D (name);
+                caches.Add (name, cache);
             }
 
-            tex2.lastUse = Time.time;
-            tex2.tex = tex;
+            cache.lastUse = Time.time;
+            cache.tex = tex;
 
-            return tex2.tex;
+            return cache.tex;
         }
     }
 
@@ -364,17 +364,17 @@ public class Texture2DManager : MonoBehaviour
 
     public Texture2D Load(string name, CacheTexture2D.OnCompletedDelegate onCompleted) {
         lock(caches_lock) {
-            CacheTexture2D tex2;
+            CacheTexture2D cache;
 
-            if (caches.TryGetValue (name, out tex2)) {
-				return tex2.tex;
+            if (caches.TryGetValue (name, out cache)) {
+				return cache.tex;
             } 
         }
 
         lock (load_lock) {
-            CacheTexture2D lTCTex;
-            if (load.TryGetValue (name, out lTCTex)) {
-                lTCTex.OnCompleted += onCompleted;
+            CacheTexture2D loading;
+            if (load.TryGetValue (name, out loading)) {
+                loading.OnCompleted += onCompleted;
                 return wait;
             } 
 
@@ -382,12 +382,12 @@ public class Texture2DManager : MonoBehaviour
             if (resource != null) {
                 ResourceManager.Resource.FileState state = resource.CheckFileState (name);
                 if (state == ResourceManager.Resource.FileState.Local || state == ResourceManager.Resource.FileState.Server) {
-                    lTCTex = new CacheTexture2D( name ); 
-                    load.Add( name, lTCTex);
+                    loading = new CacheTexture2D( name ); 
+                    load.Add( name, loading);
 
-                    lTCTex.OnCompleted += onCompleted;
+                    loading.OnCompleted += onCompleted;
 
-                    StartCoroutine( ThreadDownloadTexture2D( lTCTex ) );
+                    StartCoroutine( ThreadDownloadTexture2D( loading ) );
 
                     return wait;
                 }
@@ -398,9 +398,9 @@ public class Texture2DManager : MonoBehaviour
 
     public void UnLoad(string name, CacheTexture2D.OnCompletedDelegate onCompleted) {
         lock(load_lock) {
-            CacheTexture2D cTex;
-            if (load.TryGetValue(name, out cTex)) {
-                cTex.OnCompleted -= onCompleted;
+            CacheTexture2D loading;
+            if (load.TryGetValue(name, out loading)) {
+                loading.OnCompleted -= onCompleted;
             } 
         }
     }
@@ -416,21 +416,21 @@ public class Texture2DManager : MonoBehaviour
 		lock (load_lock) {
             List< CacheTexture2D > list = new List< CacheTexture2D >();
 
-            foreach(CacheTexture2D tLTtex in load.Values) {
-				if (tLTtex.tex != null) {
-                    tLTtex.OnLoadCompleted();
+            foreach(CacheTexture2D loading in load.Values) {
+				if (loading.tex != null) {
+                    loading.OnLoadCompleted();
 
-                    list.Add(tLTtex);
+                    list.Add(loading);
                 }
 			}
 
             lock(caches_lock) {
-                foreach(CacheTexture2D tLTtex in list) {
-                    CacheTexture2D cTtex = new CacheTexture2D(tLTtex.Name);
-                    cTtex.lastUse = Time.time;
-                    cTtex.tex = tLTtex.tex;
-                    caches.Add( tLTtex.Name, cTtex );
-                    load.Remove( tLTtex.Name );
+                foreach(CacheTexture2D loaded in list) {
+                    CacheTexture2D cache = new CacheTexture2D(loaded.Name);
+                    cache.lastUse = Time.time;
+                    cache.tex = loaded.tex;
+                    caches.Add( loaded.Name, cache );
+                    load.Remove( loaded.Name );
                 }
             }
 		}
