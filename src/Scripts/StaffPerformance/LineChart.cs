@@ -61,11 +61,11 @@ public class LineChart : MonoBehaviour
     void Refsh_Points()
     {
         //保证个数
-        int ppc = points.childCount;
-        int vc = values == null ? 0 : values.Length;
-        if (ppc < vc)
+        int childCount = points.childCount;
+        int needCount = values == null ? 0 : values.Length;
+        if (childCount < needCount)
         {
-            int len = vc - ppc;
+            int len = needCount - childCount;
             for (int i = 0; i < len; i++)
             {
                 var tmp = Instantiate(pointTmp);
@@ -73,15 +73,15 @@ public class LineChart : MonoBehaviour
                 tmp.SetActive(true);
             }
         }
-        else if (ppc > vc)
+        else if (childCount > needCount)
         {
-            int count = ppc - vc;
+            int count = childCount - needCount;
             while (count-- > 0)
             {
                 DestroyImmediate(points.GetChild(0).gameObject);
             }
         }
-        if (vc == 0) return;
+        if (needCount == 0) return;
 
         //计算挂载点
         RectTransform rt = this.GetComponent<RectTransform>();
@@ -100,12 +100,12 @@ public class LineChart : MonoBehaviour
     void Refsh_Lines()
     {
         //保证个数
-        int ppc = lines.childCount;
-        int vc = values == null ? 0 : values.Length - 1;
-        if (vc < 0) vc = 0;
-        if (ppc < vc)
+        int childCount = lines.childCount;
+        int needCount = values == null ? 0 : values.Length - 1;
+        if (needCount < 0) needCount = 0;
+        if (childCount < needCount)
         {
-            int len = vc - ppc;
+            int len = needCount - childCount;
             for (int i = 0; i < len; i++)
             {
                 var tmp = Instantiate(lineTmp);
@@ -113,15 +113,15 @@ public class LineChart : MonoBehaviour
                 tmp.SetActive(true);
             }
         }
-        else if (ppc > vc)
+        else if (childCount > needCount)
         {
-            int count = ppc - vc;
+            int count = childCount - needCount;
             while (count-- > 0)
             {
                 DestroyImmediate(lines.GetChild(0).gameObject);
             }
         }
-        if (vc == 0) return;
+        if (needCount == 0) return;
 
         //获取全部mount点
         Vector2[] mounts = new Vector2[values.Length];
