@@ -119,7 +119,7 @@ public class MoveMessageBox : MonoBehaviour
 	public static MoveMessageBox CreateBox(Transform _parent, string str, MoveMessageBox.eMoveDir mdir, float fmt, MoveMessageBox.eCloseType ct, MoveMessageBox.moxDelegateFunc funcOK, MoveMessageBox.moxDelegateFunc funcCancel, object funcValues)
 	{
 		GameObject gameObject = UnityEngine.Object.Instantiate(WebResources.Load<GameObject>("MoveMessageBox.prefab"));
-		MoveMessageBox moveMessageBox = (!(gameObject != null)) ? null : gameObject.AddComponent<MoveMessageBox>();
+		MoveMessageBox moveMessageBox = (gameObject == null) ? null : gameObject.AddComponent<MoveMessageBox>();
 		if (moveMessageBox != null)
 		{
 			moveMessageBox.inDir = mdir;

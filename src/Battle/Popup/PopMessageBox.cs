@@ -107,13 +107,13 @@ public class PopMessageBox : MonoBehaviour {
 		if(ModalBox)
 		{
             GameObject pref = WebResources.Load<GameObject>("PopMessageBoxModal.prefab");
-			_self = (Instantiate(pref) as GameObject).AddComponent<PopMessageBox> ();
+			_self = Instantiate(pref).AddComponent<PopMessageBox> ();
 			_self._effectPart = _self.transform.FindChild("moveMain");
 		}
 		else
 		{
             GameObject pref = WebResources.Load<GameObject>("PopMessageBox.prefab");
-            _self = (Instantiate(pref) as GameObject).AddComponent<PopMessageBox>();
+            _self = Instantiate(pref).AddComponent<PopMessageBox>();
 			_self._effectPart = _self.transform;
 		}
 		_self.transform.SetParent(_parent, false);

@@ -20,7 +20,7 @@ public class WaitMessageBox : MonoBehaviour {
 	public static WaitMessageBox CreateBox(Transform _parent,string str,float fmt)
 	{	
 		GameObject pref = WebResources.Load<GameObject>("WaitMessageBox.prefab");
-		WaitMessageBox _self = (Instantiate (pref) as GameObject).AddComponent<WaitMessageBox> ();
+		WaitMessageBox _self = Instantiate (pref).AddComponent<WaitMessageBox> ();
 		_self.transform.SetParent(_parent, false);
 
 		_self.fSpeed = fmt;
